@@ -1,0 +1,7 @@
+namespace API
+{
+    public struct ReturnCode
+    {
+        public static readonly int Success = 0;
+    }
+}

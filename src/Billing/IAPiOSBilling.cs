@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Billing
+{
+    /// <summary>
+    /// Placeholder component with no behavior.
+    /// </summary>
+    public class IAPiOSBilling : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ObjectController.TeamBattle
+{
+	/// <summary>
+	/// 敵のオブジェクトコントローラクラス
+	/// </summary>
+	public class EnemyObjController : BasePlayerObjController {
+		
+	}
+}
