@@ -4,10 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using GameManager;
 using Model;
-using Constants;
 using System;
 using API;
-using Util;
 
 /// <summary>
 /// Menu bar of link buttons under the web view; static flags let other code request a load or

@@ -18,7 +18,7 @@ namespace API
         }
 
         //認証ハッシュ作成用のマジックキー
-        public static readonly string MCRYPT_KEY = "MCRYPT_KEY_PLACEHOLDER";
+        public static readonly string MCRYPT_KEY = "WWWWWWWW"; //8文字
 
 
         //通信中

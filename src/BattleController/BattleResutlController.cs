@@ -7,7 +7,6 @@ using SceneController;
 using GameManager;
 using ObjectController;
 using API;
-using Scene;
 
 namespace BattleController {
 	

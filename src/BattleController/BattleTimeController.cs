@@ -2,10 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using SceneController;
-using Scene;
 using Model;
 using GameManager;
-using Transition;
 
 namespace BattleController {
 	/// <summary>

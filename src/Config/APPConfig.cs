@@ -53,49 +53,49 @@ namespace Config
 		{
 			// PlayerPrefs.GetInt returns 0 for a missing key, so a first run starts with every
 			// channel unmuted.
-			IsSEMute           = (PlayerPrefs.GetInt(DataKey.Config.IsSEMuteKey) == 1) ? true : false;
-			IsBGMMute          = (PlayerPrefs.GetInt(DataKey.Config.IsBGMMuteKey) == 1) ? true : false;
-			IsVidMute          = (PlayerPrefs.GetInt(DataKey.Config.IsVidMuteKey) == 1) ? true : false;
-			IsVoiceMute        = (PlayerPrefs.GetInt(DataKey.Config.IsVoiceMuteKey) == 1) ? true : false;
-			IsBootVoiceMuteFlag = (PlayerPrefs.GetInt(DataKey.Config.IsBootVoiceMuteKey) == 1) ? true : false;
+			IsSEMute           = (PlayerPrefs.GetInt(Define.DataKey.Config.IsSEMuteKey) == 1) ? true : false;
+			IsBGMMute          = (PlayerPrefs.GetInt(Define.DataKey.Config.IsBGMMuteKey) == 1) ? true : false;
+			IsVidMute          = (PlayerPrefs.GetInt(Define.DataKey.Config.IsVidMuteKey) == 1) ? true : false;
+			IsVoiceMute        = (PlayerPrefs.GetInt(Define.DataKey.Config.IsVoiceMuteKey) == 1) ? true : false;
+			IsBootVoiceMuteFlag = (PlayerPrefs.GetInt(Define.DataKey.Config.IsBootVoiceMuteKey) == 1) ? true : false;
 			// A missing volume key loads as full volume, 1.0.
-			SEVolumeValue      = PlayerPrefs.GetFloat(DataKey.Config.SeVolumeKey, SE_VOLUME_DEFULT);
-			BGMVolumeValue     = PlayerPrefs.GetFloat(DataKey.Config.BgmVolumeKey, BGM_VOLUME_DEFULT);
-			VoiceVolumeValue   = PlayerPrefs.GetFloat(DataKey.Config.VoiceVolumeKey, VOICE_VOLUME_DEFULT);
+			SEVolumeValue      = PlayerPrefs.GetFloat(Define.DataKey.Config.SeVolumeKey, SE_VOLUME_DEFULT);
+			BGMVolumeValue     = PlayerPrefs.GetFloat(Define.DataKey.Config.BgmVolumeKey, BGM_VOLUME_DEFULT);
+			VoiceVolumeValue   = PlayerPrefs.GetFloat(Define.DataKey.Config.VoiceVolumeKey, VOICE_VOLUME_DEFULT);
 		}
 
 		public void SetIsSEMute(bool isMute)
 		{
 			int mute = (isMute) ? 1 : 0;
-			PlayerPrefs.SetInt(DataKey.Config.IsSEMuteKey, mute);
+			PlayerPrefs.SetInt(Define.DataKey.Config.IsSEMuteKey, mute);
 			IsSEMute = isMute;
 		}
 
 		public void SetIsBGMMute(bool isMute)
 		{
 			int mute = (isMute) ? 1 : 0;
-			PlayerPrefs.SetInt(DataKey.Config.IsBGMMuteKey, mute);
+			PlayerPrefs.SetInt(Define.DataKey.Config.IsBGMMuteKey, mute);
 			IsBGMMute = isMute;
 		}
 
 		public void SetIsVidMute(bool isMute)
 		{
 			int mute = (isMute) ? 1 : 0;
-			PlayerPrefs.SetInt(DataKey.Config.IsVidMuteKey, mute);
+			PlayerPrefs.SetInt(Define.DataKey.Config.IsVidMuteKey, mute);
 			IsVidMute = isMute;
 		}
 
 		public void SetIsVoiceMute(bool isMute)
 		{
 			int mute = (isMute) ? 1 : 0;
-			PlayerPrefs.SetInt(DataKey.Config.IsVoiceMuteKey, mute);
+			PlayerPrefs.SetInt(Define.DataKey.Config.IsVoiceMuteKey, mute);
 			IsVoiceMute = isMute;
 		}
 
 		public void SetIsBootVoiceMute(bool isMute)
 		{
 			int mute = (isMute) ? 1 : 0;
-			PlayerPrefs.SetInt(DataKey.Config.IsBootVoiceMuteKey, mute);
+			PlayerPrefs.SetInt(Define.DataKey.Config.IsBootVoiceMuteKey, mute);
 			IsBootVoiceMuteFlag = isMute;
 		}
 
@@ -103,21 +103,21 @@ namespace Config
 		{
 			// Clamps into 0–1, e.g. 1.3 becomes 1 and -0.2 becomes 0, before storing.
 			float setParam = Mathf.Clamp01(volume);
-			PlayerPrefs.SetFloat(DataKey.Config.SeVolumeKey, setParam);
+			PlayerPrefs.SetFloat(Define.DataKey.Config.SeVolumeKey, setParam);
 			SEVolumeValue = setParam;
 		}
 
 		public void SetBGMVolume(float volume)
 		{
 			float setParam = Mathf.Clamp01(volume);
-			PlayerPrefs.SetFloat(DataKey.Config.BgmVolumeKey, setParam);
+			PlayerPrefs.SetFloat(Define.DataKey.Config.BgmVolumeKey, setParam);
 			BGMVolumeValue = setParam;
 		}
 
 		public void SetVoiceVolume(float volume)
 		{
 			float setParam = Mathf.Clamp01(volume);
-			PlayerPrefs.SetFloat(DataKey.Config.VoiceVolumeKey, setParam);
+			PlayerPrefs.SetFloat(Define.DataKey.Config.VoiceVolumeKey, setParam);
 			VoiceVolumeValue = setParam;
 		}
 	}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using API;
 using Billing;
-using Billing.Payment;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

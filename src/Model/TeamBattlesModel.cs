@@ -661,13 +661,13 @@ namespace Model
 				NewArrivalDefOutsiders = null;
 				return return_NewArrivalDefOutsiders;
 			}
-			List<JsonData> return_NewArrivalAtkOutsiders = NewArrivalAtkOutsiders;
-			if (return_NewArrivalAtkOutsiders == null) {
+			List<JsonData> return_EnemyNewArrivalAtkOutsiders = NewArrivalAtkOutsiders;
+			if (return_EnemyNewArrivalAtkOutsiders == null) {
 				return null;
 			}
-			CurrentAtkOutsiders.AddRange(return_NewArrivalAtkOutsiders);
+			CurrentAtkOutsiders.AddRange(return_EnemyNewArrivalAtkOutsiders);
 			NewArrivalAtkOutsiders = null;
-			return return_NewArrivalAtkOutsiders;
+			return return_EnemyNewArrivalAtkOutsiders;
 		}
 		
 		/// <summary>
@@ -700,12 +700,12 @@ namespace Model
 				ExitDefOutsiders = null;
 				return return_ExitDefOutsiders;
 			}
-			List<JsonData> return_ExitAtkOutsiders = ExitAtkOutsiders;
-			if (return_ExitAtkOutsiders == null) {
+			List<JsonData> return_EnemyExitAtkOutsiders = ExitAtkOutsiders;
+			if (return_EnemyExitAtkOutsiders == null) {
 				return null;
 			}
 			ExitAtkOutsiders = null;
-			return return_ExitAtkOutsiders;
+			return return_EnemyExitAtkOutsiders;
 		}
 		
 		public SendData.TeamBattlesRecover GetLastUsedConsumptionInfo()

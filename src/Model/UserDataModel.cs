@@ -39,7 +39,7 @@ namespace Model
 
         static UserDataModel()
         {
-            UserDataModel.MCRYPT_KEY = "MCRYPT_KEY_PLACEHOLDER";
+            UserDataModel.MCRYPT_KEY = "VVVVVVVV";
             UserDataModel.NoUserCode = "-1";
         }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SceneController;
-using Scene;
 using Model;
 using GameManager;
 using UnityEngine.UI;

@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using SceneController;
-using Scene;
 using Model;
 using GameManager;
-using Transition;
 using ResponceData;
 
 

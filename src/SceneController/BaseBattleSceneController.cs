@@ -7,7 +7,6 @@ using Define;
 using ObjectController;
 using BattleController;
 using Utils;
-using Master;
 using ResponceData;
 
 namespace SceneController {

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
 using GameManager;
-using Master;
 using Utils;
 using Define;
 using System.Collections;

@@ -8,7 +8,6 @@ using ResponceData;
 using SendData;
 using UnityEngine;
 using Utils;
-using ViewController;
 
 namespace SceneController
 {

@@ -2,17 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using Network;
-using Common;
 using Model;
 using GameManager;
 using API;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Utils;
-using API.Response;
 
 namespace SceneController
 {
@@ -46,7 +42,7 @@ namespace SceneController
             Debug.Log("create LoadSceneController instance");
         }
 
-        public static readonly string MCRYPT_KEY = "YOUR_MCRYPT_KEY";
+        public static readonly string MCRYPT_KEY = "UUUUUUUU"; //8文字
 
         void Awake()
         {

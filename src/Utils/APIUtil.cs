@@ -107,7 +107,7 @@ namespace Utils
             {
 
                 DialogManager.Instance.SetLabel("はい", "いいえ", "閉じる");
-                DialogManager.Instance.ShowSubmitDialog(header, ErrString, (result)=>{
+                DialogManager.Instance.ShowSubmitDialog(header + "\n" + ErrString, (result)=>{
                 }
                 );
             }

@@ -3,7 +3,6 @@ using System;
 
 using SystemMath = System.Math;
 using LitJson;
-using Utils.API;
 
 namespace Utils
 {
@@ -17,7 +16,6 @@ namespace Utils
         const string BUNDLE_VERSION = "1.0.0"; 		// バンドルバージョン  プロジェクトのバンドルバージョンと一致させてください
         const string NEW_LINE_STRING = "\n";		// 改行コード
         static CommonFunc _instance;
-        BindingSaveAlbum BSaveAlbum;
         #region インスタンス生成
         CommonFunc()
         {

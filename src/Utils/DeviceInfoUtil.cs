@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System;
-using Utils.API;
 using Utils;
 
 namespace Utils

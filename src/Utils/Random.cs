@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Utils.Math;
+using Math;
 
 namespace Utils
 {

@@ -12,7 +12,7 @@ namespace Utils
     public class StringUtil
     {
         // 暗号化キー
-        public static readonly string MCRYPT_KEY = "KEY_PLACEHOLDER";
+        public static readonly string MCRYPT_KEY = "ZZZZZZZZ"; //8文字
 
         /// <summary>
         /// 文字列を渡すとBase64変換してURLセーフな文字列に変換して返す
@@ -39,6 +39,7 @@ namespace Utils
             provider.Key = Encoding.UTF8.GetBytes(providerKey);
             provider.Mode = CipherMode.CBC;
             provider.Padding = PaddingMode.PKCS7;
+            provider.IV = new byte[8];
 
             ICryptoTransform encryptor = provider.CreateEncryptor();
             // 暗号化の実行
@@ -68,6 +69,7 @@ namespace Utils
             provider.Key = Encoding.UTF8.GetBytes(providerKey);
             provider.Mode = CipherMode.CBC;
             provider.Padding = PaddingMode.PKCS7;
+            provider.IV = new byte[8];
 
             ICryptoTransform decryptor = provider.CreateDecryptor();
             // 復号の実行

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using API;
 using GameManager;
 using ResponceData;
-using Scene.TeamBattle.UI.Model;
 using UnityEngine;
 using Utils;
 

@@ -1,7 +1,6 @@
 using GameManager;
 using Model;
 using ObjectController;
-using Scenes.TeamBattle;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
