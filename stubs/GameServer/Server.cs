@@ -22,12 +22,15 @@ namespace GameServer
         public string AppVersionStatus = "latest";
         /// <summary>Milliseconds every answer waits, as on a slow network.</summary>
         public int DelayMs = 0;
+        /// <summary>Whether app_menus.json lists menus.</summary>
+        public bool MenusEnabled = true;
 
         public void Reset()
         {
             Mode = "normal";
             AppVersionStatus = "latest";
             DelayMs = 0;
+            MenusEnabled = true;
         }
     }
 
@@ -37,6 +40,8 @@ namespace GameServer
         public string Pass;
         public string Name;
         public int Level = 1;
+        /// <summary>The code that takes this account over to another device (shown on My Page).</summary>
+        public string ReauthorizeCode;
     }
 
     /// <summary>The game's own encodings: Utils.StringUtil's Triple-DES and BaseAPI.ConvSHA1.</summary>
@@ -126,6 +131,7 @@ namespace GameServer
                 },
             },
             new Bundle { File = "common.unity3d", PreLoad = 1, Assets = new[] { "dialog_bg_middle", "btn_error_retry" } },
+            new Bundle { File = "menubar.unity3d", Assets = new[] { "menubar", "menu_mypage", "menu_team", "menu_news" } },
         };
 
         public static string Text()
@@ -148,7 +154,7 @@ namespace GameServer
         }
     }
 
-    public static class Server
+    public static partial class Server
     {
         public static Settings Settings = new Settings();
         /// <summary>The port actually bound by the last Start.</summary>
@@ -172,6 +178,10 @@ namespace GameServer
             lock (Log)
             {
                 Log.Clear();
+            }
+            lock (Lock)
+            {
+                ReauthorizeFailures.Clear();
             }
         }
 
@@ -239,9 +249,30 @@ namespace GameServer
             await next();
         }
 
+        static readonly object[] Menus =
+        {
+            new Dictionary<string, string> { ["name"] = "マイページ", ["image_file"] = "menu_mypage", ["link"] = "http://game.example/my_pages" },
+            new Dictionary<string, string> { ["name"] = "チーム", ["image_file"] = "menu_team", ["link"] = "http://game.example/teams" },
+            new Dictionary<string, string> { ["name"] = "お知らせ", ["image_file"] = "menu_news", ["link"] = "showNews();" },
+        };
+
+        // Devices by their failed take-over tries; the third locks the device.
+        static readonly Dictionary<string, int> ReauthorizeFailures = new Dictionary<string, int>();
+
+        // The routes of the battles and the purchases, each in its own file.
+        static partial void MapPlayerBattles(WebApplication app);
+        static partial void MapRaidBattles(WebApplication app);
+        static partial void MapTeamBattles(WebApplication app);
+        static partial void MapBilling(WebApplication app);
+
         // One Map per path; add new paths here.
         static void MapRoutes(WebApplication app)
         {
+            MapPlayerBattles(app);
+            MapRaidBattles(app);
+            MapTeamBattles(app);
+            MapBilling(app);
+
             app.MapGet("/_stub/set", (string mode, string app_version_status) =>
             {
                 if (mode != null) Settings.Mode = mode;
@@ -282,8 +313,57 @@ namespace GameServer
                 {
                     ["server_time"] = Now(),
                     ["return_code"] = 0,
-                    ["app_menus"] = new object[0],
+                    ["app_menus"] = Settings.MenusEnabled ? Menus : new object[0],
                 });
+            });
+
+            app.MapPost("/api/user_regists.json", async (HttpRequest req) =>
+            {
+                JsonElement body = JsonDocument.Parse(await new StreamReader(req.Body).ReadToEndAsync()).RootElement;
+                JsonElement info = body.GetProperty("user_info");
+                string[] fields = { "name", "os_div", "device_hash", "bike_type", "gender" };
+                string[] values = fields.Select(f => info.GetProperty(f).GetString()).ToArray();
+                if (body.GetProperty("auth_hash_code").GetString() != Crypto.AuthHash(values)) return Results.StatusCode(403);
+                if (string.IsNullOrEmpty(values[0]))
+                {
+                    return Json(new Dictionary<string, object> { ["server_time"] = Now(), ["return_code"] = 1 });
+                }
+                User user;
+                lock (Lock)
+                {
+                    string code = (3001 + Users.Count).ToString();
+                    user = new User { Code = code, Pass = Guid.NewGuid().ToString("N").Substring(0, 12), Name = values[0], ReauthorizeCode = "R" + code };
+                    Users[code] = user;
+                }
+                Console.WriteLine("[server] registered user " + user.Code + " " + user.Name);
+                return AccountAnswer(user);
+            });
+
+            app.MapPost("/api/user_reauthorizes.json", async (HttpRequest req) =>
+            {
+                JsonElement body = JsonDocument.Parse(await new StreamReader(req.Body).ReadToEndAsync()).RootElement;
+                JsonElement info = body.GetProperty("user_info");
+                string[] fields = { "user_code", "reauthorize_code", "os_div", "device_hash" };
+                string[] values = fields.Select(f => info.GetProperty(f).GetString()).ToArray();
+                if (body.GetProperty("auth_hash_code").GetString() != Crypto.AuthHash(values)) return Results.StatusCode(403);
+                lock (Lock)
+                {
+                    string device = values[3];
+                    if (ReauthorizeFailures.GetValueOrDefault(device) >= 3) return Results.StatusCode(423);
+                    if (!Users.TryGetValue(values[0], out User user) || user.ReauthorizeCode != values[1])
+                    {
+                        ReauthorizeFailures[device] = ReauthorizeFailures.GetValueOrDefault(device) + 1;
+                        return Results.StatusCode(ReauthorizeFailures[device] >= 3 ? 423 : 404);
+                    }
+                    return AccountAnswer(user);
+                }
+            });
+
+            app.MapGet("/teams", (string hash_code) =>
+            {
+                User user = UserOf(hash_code, false);
+                if (user == null) return Forbidden();
+                return Html("Team", "<h1>Team</h1>\n<p>user_code: " + WebUtility.HtmlEncode(user.Code) + "</p>");
             });
 
             app.MapGet("/top_pages", () => Html("Top",
@@ -301,6 +381,7 @@ namespace GameServer
                     "<p>user_code: " + WebUtility.HtmlEncode(user.Code) + "</p>\n" +
                     "<p>name: " + WebUtility.HtmlEncode(user.Name) + "</p>\n" +
                     "<p>level: " + user.Level + "</p>\n" +
+                    "<p>reauthorize_code: " + WebUtility.HtmlEncode(user.ReauthorizeCode) + "</p>\n" +
                     "<ul>\n" +
                     "<li><a href=\"uniwebview://player_battle?user_code=2002&revenge_id=0\">player_battle</a></li>\n" +
                     "<li><a href=\"uniwebview://raid_battle\">raid_battle</a></li>\n" +
@@ -313,6 +394,19 @@ namespace GameServer
         }
 
         // ---- helpers for routes ----
+
+        // The answer of a registration or take-over: the user hash and its auth hash, as UserAccountModel checks.
+        static IResult AccountAnswer(User user)
+        {
+            string hash = Crypto.Encrypt(user.Code + Crypto.Separator + user.Pass);
+            return Json(new Dictionary<string, object>
+            {
+                ["server_time"] = Now(),
+                ["return_code"] = 0,
+                ["auth_hash_code"] = Crypto.Sha1(hash),
+                ["hash_code"] = hash,
+            });
+        }
 
         public static long Now()
         {
@@ -345,7 +439,7 @@ namespace GameServer
                     return user.Pass == pass ? user : null;
                 }
                 if (!create) return null;
-                user = new User { Code = code, Pass = pass, Name = "Player" + code };
+                user = new User { Code = code, Pass = pass, Name = "Player" + code, ReauthorizeCode = "R" + code };
                 Users[code] = user;
                 Console.WriteLine("[server] new user " + code);
                 return user;
