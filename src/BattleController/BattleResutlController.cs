@@ -46,40 +46,41 @@ namespace BattleController {
 		public IEnumerator Init(float animationTime) {
 			// リザルトのダイアログを生成する
 			Model.PlayerBattleResultModel resultModel = DataModelManager.Instance.PlayerBattleResultModel;
+			// ランク上限：次のレベルまでの経験値がない
+			bool isRankUp = resultModel.CalcRemainingExp() == 0;
 
 			// On rank up the gold amount is hidden and shown as "+??".
-			string getGold = (resultModel.PlayerStatus.IsRankUp)
+			string getGold = (isRankUp)
 				? "+??"
-				: "+" + resultModel.PlayerStatus.GetGold;
+				: "+" + resultModel.GetGold;
 
 			// For example, GetExp "150" gives "+150", and on rank up it gives "+150(MAX)".
-			string getExp = "+" + resultModel.PlayerStatus.GetExp;
-			if (resultModel.PlayerStatus.IsRankUp) {
+			string getExp = "+" + resultModel.GetExp;
+			if (isRankUp) {
 				getExp += "(MAX)";
-			} else if(string.IsNullOrEmpty(resultModel.PlayerStatus.GetExp)) {
+			} else if(resultModel.GetExp == 0) {
 				getExp += "(入手Exp半減中)";
 			}
 
 			// On rank up there is no next level, so the remaining exp shows "--".
-			string remainingExp = (resultModel.PlayerStatus.IsRankUp)
+			string remainingExp = (isRankUp)
 				? "--"
-				: resultModel.PlayerStatus.RemainingExp;
+				: resultModel.CalcRemainingExp().ToString();
 
 			List<Sprite> spriteList = new List<Sprite>();
 			List<int> countList = new List<int>();
 			// texture_caching? アイテム類は少ないし通常フローではキャッシュに乗らないので問題ないはず
-			foreach (ResponceData.GetItems item in resultModel.Items) {
-				string itemTextureName = Define.TextureName.EquipItemIcon(item.item_id.ToString());
+			foreach (ResponceData.GetItems item in resultModel.UserRewards.get_items) {
 
 				// Each callback adds both the sprite and the count, so the two lists stay paired
 				// by index. Items whose download fails add neither, so they are left out of the
 				// result.
-				CommonAPI.Instance.GetTexture2D(itemTextureName, delegate(WWW www) {
+				StartCoroutine(APIManager.Instance.CommonAPI.DownloadTexture(item.item_path, delegate(WWW www) {
 					spriteList.Add(Utils.SpriteTool.CreateSprite(www.texture));
 					countList.Add(item.item_count);
 				}, delegate() {
 					Debug.Log("dl failur");
-				}, null);
+				}));
 			}
 
 			// Waits animationTime seconds of frame time. With zero or less the loop never yields,
@@ -92,7 +93,7 @@ namespace BattleController {
 
 			// ランク上限時のトピックスは表示しない事になった
 			RectTransform contentRect;
-			if (resultModel.PlayerStatus.IsLevelUp) {
+			if (resultModel.IsLevelup()) {
 				// A level-up always passes 2 status points.
 				contentRect = CreateLevelupContent(getGold, getExp, remainingExp, spriteList, countList, 2);
 			} else {
@@ -101,11 +102,11 @@ namespace BattleController {
 
 			// A win uses the airy window, blue on level-up and white otherwise. A loss uses a
 			// 620x450 dialog with buttons.
-			if (resultModel.BattleResult.IsWin) {
-				AiryStyle windowType = (resultModel.PlayerStatus.IsLevelUp)
+			if (DataModelManager.Instance.PlayerBattleInfoModel.IsPlayerWin()) {
+				AiryStyle windowType = (resultModel.IsLevelup())
 					? AiryStyle.BLUE
 					: AiryStyle.WHITE;
-				_sceneCtrl.CreateAiryWindow(contentRect, windowType);
+				DialogCtrl = _sceneCtrl.CreateAiryWindow(contentRect, windowType);
 			} else {
 				CreateDialog(contentRect, 620.0f, 450.0f);
 			}
@@ -204,8 +205,8 @@ namespace BattleController {
 		/// ステータスアップを押した時の挙動
 		/// </summary>
 		private void OnClickStatusUp() {
-			// DialogCtrl is set only in CreateDialog, so this needs a dialog to have been created
-			// first.
+			// DialogCtrl is set by CreateDialog or CreateAiryWindow, so this needs the result to
+			// have been shown first.
 			DialogCtrl.Destroy();
 			_sceneCtrl.StatusUp();
 		}

@@ -37,11 +37,11 @@ namespace ObjectController
         {
             var resourceMgr = ResourceManager.Instance;
             {
-                var cacheUrl = Define.Path.Resources.PartsPrefabs + "/FriendIcon";
+                var cacheUrl = Define.Path.Resources.RaidBattlePrefabs + "/FriendIcon";
                 var cachedRect = resourceMgr.LoadAsset<RectTransform>(cacheUrl);
                 foreach (var friend in joinedFriendList)
                 {
-                    yield return resourceMgr.DownloadTexture2D(friend.thumb_avatar_path, (www) =>
+                    yield return APIManager.Instance.CommonAPI.DownloadTexture(friend.thumb_avatar_path, (www) =>
                     {
                         // An exception while building one icon is logged so that the rest of the
                         // list still loads.

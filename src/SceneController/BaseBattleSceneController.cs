@@ -502,6 +502,20 @@ namespace SceneController {
 
 
 		/// <summary>
+		/// 結果を窓に表示します。マイページへ戻るボタンと次の敵を探すボタンが付きます。
+		/// </summary>
+		/// <param name="contentRect">窓の中身</param>
+		/// <param name="style">窓の色</param>
+		public BaseDialogObjController CreateAiryWindow(RectTransform contentRect, AiryStyle style) {
+			SelectDialogObjController window = _dialogCtrl.CreateSelectDialog(620f, 450f);
+			window.GetComponent<UnityEngine.UI.Image>().color = (style == AiryStyle.BLUE) ? new Color(0.6f, 0.8f, 1f) : Color.white;
+			window.SetContent(contentRect);
+			window.CreateAndSetButtonImages("btn_mypage", "btn_continue");
+			window.SetCallbacks(ReturnToMyPage, SearchEnemy);
+			return window;
+		}
+
+		/// <summary>
 		/// Raises the destroy event.
 		/// シーンの破棄時に呼ばれます。
 		/// </summary>

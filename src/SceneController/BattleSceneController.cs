@@ -483,7 +483,7 @@ namespace SceneController
         /// </summary>
         private void SendEncounter()
         {
-            RaidBattlesAPI rbAPI = APIManager.Instance.RaidBattleAPI;
+            RaidBattleAPI rbAPI = APIManager.Instance.RaidBattleAPI;
             rbAPI.CallEncounter((raidBattlesModel) => 
             {
                 if(raidBattlesModel.IsParseFailure)
@@ -522,7 +522,7 @@ namespace SceneController
         /// </summary>
         private void SendInitEscape()
         {
-            RaidBattlesAPI rbAPI = APIManager.Instance.RaidBattleAPI;
+            RaidBattleAPI rbAPI = APIManager.Instance.RaidBattleAPI;
             rbAPI.CallInitEscape((raidBattlesModel) => 
             {   
                 // Unlike SendEncounter, this checks API success before the parse result, so a
