@@ -57,14 +57,10 @@ namespace UnityEngine
             return !IsNull(o);
         }
 
+        // The same object, or null for a destroyed one; lists and dictionaries find an object by reference.
         public override bool Equals(object other)
         {
-            Object o = other as Object;
-            if (o == null && other != null)
-            {
-                return false;
-            }
-            return this == o;
+            return ReferenceEquals(this, other) || (other == null && destroyed);
         }
 
         public override int GetHashCode()
