@@ -1,7 +1,8 @@
 // The host example: it does Unity's part. It starts the player loop at the first scene (the first argument,
 // LoadScene by default; --offline starts the device without network), runs the frames in real time and
 // passes the player's input, one command a line on standard input:
-//   tap NAME [ARG]   a tap on the button NAME, or the public method NAME of the scene (as the editor wires buttons)
+//   tap NAME [ARG]   a tap on the button NAME (the ARG-th of the buttons so named), or the public method NAME
+//                    of the scene's objects, given ARG (as the editor wires buttons)
 //   link URL         a link tapped in the web page
 //   back             the Android back key
 //   pause | resume   the app goes to the background and back
@@ -113,7 +114,7 @@ public static class Program
     private static void Tap(string name, string arg)
     {
         var button = EngineLoop.ActiveObjects().Where(go => go.name == name)
-            .SelectMany(go => go.GetComponents<Button>()).FirstOrDefault();
+            .SelectMany(go => go.GetComponents<Button>()).ElementAtOrDefault(int.TryParse(arg, out int index) ? index : 0);
         if (button != null)
         {
             if (button.interactable)
@@ -157,6 +158,10 @@ public static class Program
         Console.WriteLine("[screen] scene " + SceneManager.GetActiveScene().name);
         foreach (var go in EngineLoop.ActiveObjects())
         {
+            foreach (var button in go.GetComponents<Button>())
+            {
+                Console.WriteLine("[screen] button " + go.name + (button.image != null && button.image.sprite != null ? " " + button.image.sprite.name : ""));
+            }
             foreach (var text in go.GetComponents<Text>())
             {
                 if (text.enabled && !string.IsNullOrEmpty(text.text))
@@ -168,7 +173,9 @@ public static class Program
         foreach (var webView in UnityEngine.Object.FindObjectsOfType<UniWebView>())
         {
             string state = webView.IsShown ? "shown" : "hidden";
-            Console.WriteLine("[screen] webview " + state + " " + webView.url + " \"" + webView.PageTitle + "\" " + webView.PageBody);
+            var insets = webView.insets;
+            Console.WriteLine("[screen] webview " + state + " " + webView.url + " \"" + webView.PageTitle + "\" " + webView.PageBody
+                + " [insets " + insets.top + "," + insets.left + "," + insets.bottom + "," + insets.right + "]");
         }
         Console.WriteLine("[screen] end");
     }

@@ -26,7 +26,6 @@ public class UniWebView : MonoBehaviour
     public bool IsShown { get; private set; }
     public string PageTitle { get; private set; }
     public string PageBody { get; private set; }
-    public List<string> EvaluatedScripts { get; } = new List<string>();
 
     public static void SetUserAgent(string value)
     {
@@ -83,9 +82,10 @@ public class UniWebView : MonoBehaviour
         IsShown = false;
     }
 
+    // The page would run it; the stand-in only tells.
     public void EvaluatingJavaScript(string javaScript)
     {
-        EvaluatedScripts.Add(javaScript);
+        System.Console.WriteLine("[webview] javascript " + javaScript);
     }
 
     // Stand-in only: the player taps a link in the page. A link of the app's scheme becomes a message.

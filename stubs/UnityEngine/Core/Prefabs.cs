@@ -143,7 +143,8 @@ namespace UnityEngine
             {
                 return Placeholder(type, name);
             }
-            var child = new GameObject(name, owner.transform);
+            // A field named as a prefab refers to a prefab asset, outside the scene.
+            var child = name.EndsWith("Prefab") ? new GameObject(name, null, true) : new GameObject(name, owner.transform);
             if (type == typeof(GameObject))
             {
                 return child;
