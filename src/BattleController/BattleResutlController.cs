@@ -71,7 +71,6 @@ namespace BattleController {
 			List<int> countList = new List<int>();
 			// texture_caching? アイテム類は少ないし通常フローではキャッシュに乗らないので問題ないはず
 			foreach (ResponceData.GetItems item in resultModel.UserRewards.get_items) {
-
 				// Each callback adds both the sprite and the count, so the two lists stay paired
 				// by index. Items whose download fails add neither, so they are left out of the
 				// result.
