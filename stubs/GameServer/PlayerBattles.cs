@@ -120,6 +120,20 @@ namespace GameServer
             yield return skill["skill_pow"].ToString();
         }
 
+        // The recovery items the fighter holds, as user_consumption_possessions.
+        static object[] Possessions(Fighter me)
+        {
+            lock (Lock)
+            {
+                return me.Items.Where(i => i.Count > 0).Select(i => new Dictionary<string, object>
+                {
+                    ["id"] = i.Id, ["mst_item_id"] = i.MstItemId, ["name"] = i.Name, ["item_path"] = "/images/items/" + i.MstItemId + ".png",
+                    ["item_updated_at"] = 1700000000, ["effect_type"] = i.EffectType, ["effect_value"] = i.EffectValue,
+                    ["item_count"] = i.Count, ["expired_at"] = 0,
+                }).ToArray();
+            }
+        }
+
         // A black grayscale PNG of the size.
         static byte[] Png(int width, int height)
         {
@@ -199,11 +213,6 @@ namespace GameServer
                     .Concat(new[] { "hp_last_recovered_at", "hp_recovery_per_unit", "hp_recovery_unit_seconds", "mp_last_recovered_at", "mp_recovery_per_unit",
                         "mp_recovery_unit_seconds", "act_last_recovered_at", "act_recovery_per_unit", "act_recovery_unit_seconds" }.Select(k => recovery[k].ToString()))
                     .Concat(p.Select(Num));
-                List<Possession> items;
-                lock (Lock)
-                {
-                    items = me.Items.Where(i => i.Count > 0).ToList();
-                }
                 return Json(new Dictionary<string, object>
                 {
                     ["server_time"] = Now(),
@@ -215,12 +224,7 @@ namespace GameServer
                         {
                             ["user_info"] = myInfo,
                             ["user_skill_equipments"] = new[] { mySkill },
-                            ["user_consumption_possessions"] = items.Select(i => new Dictionary<string, object>
-                            {
-                                ["id"] = i.Id, ["mst_item_id"] = i.MstItemId, ["name"] = i.Name, ["item_path"] = "/images/items/" + i.MstItemId + ".png",
-                                ["item_updated_at"] = 1700000000, ["effect_type"] = i.EffectType, ["effect_value"] = i.EffectValue,
-                                ["item_count"] = i.Count, ["expired_at"] = 0,
-                            }).ToArray(),
+                            ["user_consumption_possessions"] = Possessions(me),
                         },
                         ["enemy_user"] = new Dictionary<string, object> { ["user_info"] = enemyInfo, ["user_skill_equipments"] = new[] { enemySkill } },
                         ["user_auto_recovery_times"] = recovery,
@@ -261,6 +265,7 @@ namespace GameServer
                     return Json(new Dictionary<string, object> { ["server_time"] = Now(), ["return_code"] = 1 });
                 }
                 int gold = 0, exp = 0;
+                Dictionary<string, object> raidBoss = null;
                 var got = new List<object>();
                 var levelup = new Dictionary<string, object>();
                 lock (Lock)
@@ -290,6 +295,7 @@ namespace GameServer
                         }
                         me.Items[0].Count++;
                         got.Add(new Dictionary<string, object> { ["item_count"] = 1, ["item_path"] = "/images/items/" + me.Items[0].MstItemId + ".png", ["name"] = me.Items[0].Name });
+                        raidBoss = MeetRaidBoss(user);
                     }
                 }
                 return Json(new Dictionary<string, object>
@@ -299,7 +305,8 @@ namespace GameServer
                     ["levelup_info"] = levelup,
                     ["user_rewards"] = new Dictionary<string, object> { ["get_coin"] = 0, ["get_exp"] = exp, ["get_gold"] = gold, ["get_items"] = got },
                     ["tutorial_step"] = 0,
-                    ["is_raid_encountered"] = 0,
+                    ["is_raid_encountered"] = raidBoss == null ? 0 : 1,
+                    ["mst_raid_boss"] = raidBoss,
                 });
             });
 

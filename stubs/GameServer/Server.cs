@@ -24,6 +24,8 @@ namespace GameServer
         public int DelayMs = 0;
         /// <summary>Whether app_menus.json lists menus.</summary>
         public bool MenusEnabled = true;
+        /// <summary>Whether a won player battle meets a raid boss.</summary>
+        public bool RaidEncounterDue = false;
 
         public void Reset()
         {
@@ -31,6 +33,7 @@ namespace GameServer
             AppVersionStatus = "latest";
             DelayMs = 0;
             MenusEnabled = true;
+            RaidEncounterDue = false;
         }
     }
 
@@ -273,10 +276,11 @@ namespace GameServer
             MapTeamBattles(app);
             MapBilling(app);
 
-            app.MapGet("/_stub/set", (string mode, string app_version_status) =>
+            app.MapGet("/_stub/set", (string mode, string app_version_status, string raid_encounter) =>
             {
                 if (mode != null) Settings.Mode = mode;
                 if (app_version_status != null) Settings.AppVersionStatus = app_version_status;
+                if (raid_encounter != null) Settings.RaidEncounterDue = raid_encounter == "1";
                 return Results.Text("mode=" + Settings.Mode + " app_version_status=" + Settings.AppVersionStatus + "\n");
             });
 
@@ -384,7 +388,7 @@ namespace GameServer
                     "<p>reauthorize_code: " + WebUtility.HtmlEncode(user.ReauthorizeCode) + "</p>\n" +
                     "<ul>\n" +
                     "<li><a href=\"uniwebview://player_battle?user_code=2002&revenge_id=0\">player_battle</a></li>\n" +
-                    "<li><a href=\"uniwebview://raid_battle\">raid_battle</a></li>\n" +
+                    RaidLinks(user) +
                     "<li><a href=\"uniwebview://team_battle\">team_battle</a></li>\n" +
                     "<li><a href=\"uniwebview://open_store\">open_store</a></li>\n" +
                     "<li><a href=\"uniwebview://app_reload\">app_reload</a></li>\n" +
