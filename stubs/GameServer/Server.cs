@@ -24,6 +24,10 @@ namespace GameServer
         public int DelayMs = 0;
         /// <summary>Whether app_menus.json lists menus.</summary>
         public bool MenusEnabled = true;
+        /// <summary>Whether points are on sale (mst_billing_statuses.json and start.json status).</summary>
+        public bool SellingEnabled = true;
+        /// <summary>The billing path (e.g. "mng_charge_points/start.json") whose answers carry a wrong auth_hash_code.</summary>
+        public string SpoiledAuthHash;
 
         public void Reset()
         {
@@ -31,6 +35,8 @@ namespace GameServer
             AppVersionStatus = "latest";
             DelayMs = 0;
             MenusEnabled = true;
+            SellingEnabled = true;
+            SpoiledAuthHash = null;
         }
     }
 
@@ -42,6 +48,10 @@ namespace GameServer
         public int Level = 1;
         /// <summary>The code that takes this account over to another device (shown on My Page).</summary>
         public string ReauthorizeCode;
+        /// <summary>Point purchases: each uuid start.json issued, with its state (started, canceled, or the order charged).</summary>
+        public Dictionary<string, string> ChargeUuids = new Dictionary<string, string>();
+        /// <summary>The points granted by the purchases charged.</summary>
+        public int Points;
     }
 
     /// <summary>The game's own encodings: Utils.StringUtil's Triple-DES and BaseAPI.ConvSHA1.</summary>
