@@ -127,7 +127,11 @@ namespace UnityEngine
 
             SceneManager.LoadPending();
 
-            foreach (var b in ActiveBehaviours().Where(b => !b.started).ToList())
+            // Unity does not promise an order of Start among objects; as observed, the objects added last start first
+            // (a child before its parent), each object's components in their order.
+            var starting = SceneObjects().Where(go => go.activeInHierarchy).Reverse()
+                .SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.enabled && !b.destroyed && !b.started).ToList();
+            foreach (var b in starting)
             {
                 if (!b.destroyed && b.isActiveAndEnabled && !b.started)
                 {
