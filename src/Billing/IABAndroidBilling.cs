@@ -636,6 +636,7 @@ namespace Billing
                                 this.SendStart();
                             }
                          );
+                        return;
                     }
                     // 購入不能
                     if (!mngChargePointModel.CanCharge())
@@ -712,6 +713,7 @@ namespace Billing
                                 this.SendDataSignature();
                             }
                         );
+                        return;
                     }
                     // Saved intent data is deleted before the charge result is handled, so every
                     // result, including InvalidData, removes it.
@@ -800,6 +802,7 @@ namespace Billing
                                 this.SendCancel(buyIntentMocel);
                             }
                         );
+                        return;
                     }
                     // Server reports the purchase as still in progress, so the receipt is sent
                     // instead of ending as cancelled.
