@@ -72,6 +72,7 @@ public class PurchaseTests : IDisposable
         game.Send("link uniwebview://open_store");
         var screen = WaitForProducts(game);
         Assert.Contains(screen, l => l.StartsWith("[screen] webview hidden"));
+        Assert.DoesNotContain(screen, l => l.Contains("menu_mypage"));
         Assert.Contains("[screen] TitleText: money_120\n[screen] PointText: 100マネー\n[screen] PriceText: ¥120", string.Join("\n", screen));
         Assert.Equal(2, Device.Requests(@"GET /api/mst_billing_statuses.json\?hash_code=.* -> 200"));
         // Nothing was left unfinished, so nothing was sent again.
@@ -104,7 +105,9 @@ public class PurchaseTests : IDisposable
         using var game = OpenStore(Device.WithSavedUser("7003"));
         WaitForProducts(game);
         game.Send("tap OnCrickClose");
-        var screen = game.WaitForScreen(@"webview shown http://game\.example/my_pages");
+        // The menu bar is back, and the page makes room for it again.
+        var screen = game.WaitForScreen(@"webview shown http://game\.example/my_pages.*\[insets 0,0,100,0\]$");
+        Assert.Contains("[screen] button ButtonPrefab(Clone) menu_mypage", screen);
         Assert.DoesNotContain(screen, l => l.Contains("PriceText"));
         Assert.Equal(2, Device.Requests(@"GET /my_pages\?hash_code=.* -> 200", 2));
     }
