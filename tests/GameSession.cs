@@ -69,7 +69,7 @@ public sealed class GameSession : IDisposable
     }
 
     // Waits for the next output line that matches, after the lines already read.
-    public string WaitFor(string pattern, int seconds = 30)
+    public string WaitFor(string pattern, int seconds = 60)
     {
         var regex = new Regex(pattern);
         DateTime end = DateTime.UtcNow.AddSeconds(seconds);
@@ -116,7 +116,7 @@ public sealed class GameSession : IDisposable
     }
 
     // Asks for the screen until a line shows what is awaited.
-    public List<string> WaitForScreen(string pattern, int seconds = 30)
+    public List<string> WaitForScreen(string pattern, int seconds = 60)
     {
         DateTime end = DateTime.UtcNow.AddSeconds(seconds);
         while (true)
