@@ -26,6 +26,10 @@ namespace GameServer
         public bool MenusEnabled = true;
         /// <summary>Whether a won player battle meets a raid boss.</summary>
         public bool RaidEncounterDue = false;
+        /// <summary>Whether points are on sale (mst_billing_statuses.json and start.json status).</summary>
+        public bool SellingEnabled = true;
+        /// <summary>The billing path (e.g. "mng_charge_points/start.json") whose answers carry a wrong auth_hash_code.</summary>
+        public string SpoiledAuthHash;
 
         public void Reset()
         {
@@ -34,6 +38,8 @@ namespace GameServer
             DelayMs = 0;
             MenusEnabled = true;
             RaidEncounterDue = false;
+            SellingEnabled = true;
+            SpoiledAuthHash = null;
         }
     }
 
@@ -45,6 +51,10 @@ namespace GameServer
         public int Level = 1;
         /// <summary>The code that takes this account over to another device (shown on My Page).</summary>
         public string ReauthorizeCode;
+        /// <summary>Point purchases: each uuid start.json issued, with its state (started, canceled, or the order charged).</summary>
+        public Dictionary<string, string> ChargeUuids = new Dictionary<string, string>();
+        /// <summary>The points granted by the purchases charged.</summary>
+        public int Points;
     }
 
     /// <summary>The game's own encodings: Utils.StringUtil's Triple-DES and BaseAPI.ConvSHA1.</summary>
