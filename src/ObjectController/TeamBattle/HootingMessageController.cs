@@ -97,7 +97,7 @@ namespace ObjectController.TeamBattle
 			ResourceManager resourceMng = ResourceManager.Instance;
 			// One node per preset message; an empty message list leaves the content empty but the
 			// picker still opens.
-			RectTransform prefab = resourceMng.LoadAsset<RectTransform>(Path.Resources.TeamBattlePrefabs + "/HootingNode");
+			RectTransform prefab = resourceMng.LoadAsset<RectTransform>(Define.Path.Resources.TeamBattlePrefabs + "/HootingNode");
 			for (int i = 0; i < teamBattlesModel.UserHootingMessageList.Count; ++i)
 			{
 				RectTransform rt;

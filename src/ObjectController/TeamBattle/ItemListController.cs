@@ -57,7 +57,7 @@ namespace ObjectController.TeamBattle
 			// it here.
 			this.InputGuard.SetActive(true);
 
-			string prefabPath = Path.Resources.DialogPrefabs + "/ConsumptionConfirmContent";
+			string prefabPath = Define.Path.Resources.DialogPrefabs + "/ConsumptionConfirmContent";
 			RectTransform prefab = ResourceManager.Instance.LoadAsset<RectTransform>(prefabPath);
 			RectTransform rtContent = Instantiate(prefab);
 			ConsumptionConfirmContentController contentCtrl = rtContent.GetComponent<ConsumptionConfirmContentController>();

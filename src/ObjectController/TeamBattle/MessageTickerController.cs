@@ -108,7 +108,7 @@ namespace ObjectController.TeamBattle
 		public IEnumerator CreateTickers()
 		{
 			ResourceManager resourcesMng = ResourceManager.Instance;
-			RectTransform prefab = resourcesMng.LoadAsset<RectTransform>(Path.Resources.TeamBattlePrefabs + "/Ticker");
+			RectTransform prefab = resourcesMng.LoadAsset<RectTransform>(Define.Path.Resources.TeamBattlePrefabs + "/Ticker");
 			// A pool of 10 feed tickers, one made per frame to spread the load.
 			for (int i = 0; i < 10; ++i)
 			{

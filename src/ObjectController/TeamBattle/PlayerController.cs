@@ -194,7 +194,7 @@ namespace ObjectController.TeamBattle
 				RectTransform rt;
 				if (item["user_code"].ToString() == userCode)
 				{
-					rt = Instantiate(this.PrefabDictionaly[PrefabNames.Player]);
+					rt = Instantiate(PrefabDictionaly[PrefabNames.Player]);
 					if ((int)item["post_id"] == 1)
 					{
 						BasePlayerController.GameCtrl.RequestCreateFriendLeaderEffect(rt.GetComponent<BasePlayerObjController>().AvatarCenterRectTrancform);
@@ -203,7 +203,7 @@ namespace ObjectController.TeamBattle
 				}
 				else
 				{
-					rt = Instantiate(this.PrefabDictionaly[PrefabNames.Friend]);
+					rt = Instantiate(PrefabDictionaly[PrefabNames.Friend]);
 					if ((int)item["post_id"] == 1)
 					{
 						BasePlayerController.GameCtrl.RequestCreateFriendLeaderEffect(rt.GetComponent<BasePlayerObjController>().AvatarCenterRectTrancform);
