@@ -174,6 +174,7 @@ namespace GameServer
             lock (Lock)
             {
                 Users.Clear();
+                ResetTeamBattles();
             }
             lock (Log)
             {
@@ -385,7 +386,7 @@ namespace GameServer
                     "<ul>\n" +
                     "<li><a href=\"uniwebview://player_battle?user_code=2002&revenge_id=0\">player_battle</a></li>\n" +
                     "<li><a href=\"uniwebview://raid_battle\">raid_battle</a></li>\n" +
-                    "<li><a href=\"uniwebview://team_battle\">team_battle</a></li>\n" +
+                    "<li><a href=\"uniwebview://team_battle?hst_team_battle_id=1\">team_battle</a></li>\n" +
                     "<li><a href=\"uniwebview://open_store\">open_store</a></li>\n" +
                     "<li><a href=\"uniwebview://app_reload\">app_reload</a></li>\n" +
                     "<li><a href=\"http://game.example/player_battles?hash_code=" + h + "\">player_battles</a></li>\n" +
