@@ -70,12 +70,17 @@ namespace ObjectController {
 		public IEnumerator DownloadConsumptionTextures(List<ResponceData.UserConsumptionPossessions> consumptionList) {
 			// 使役コンスーマブル
 			foreach (ResponceData.UserConsumptionPossessions consumption  in consumptionList) {
-				// The cache key and URL both come from the item id. item_updated_at is passed so
-				// the cache can be compared against it.
-				string cacheKey = Define.Model.ConfigKeys.CONSUMPTION_PREFIX + consumption.mst_item_id.ToString();
-				string url = Define.Url.Image.Consumption + "/" + consumption.mst_item_id.ToString() + ".png";
+				// The cache key comes from the item id and the URL is the item's image path.
+				// item_updated_at is passed so the cache can be compared against it.
+				string cacheKey = "consumption_" + consumption.mst_item_id.ToString();
+				string url = consumption.item_path;
 
-				CommonAPI.Instance.GetTexture2DIfNewer(url, cacheKey, (long)consumption.item_updated_at, delegate(WWW www) {
+				Texture2D cachedTexture = TextureCacheManager.Instance.FindConsumption(cacheKey, (long)consumption.item_updated_at);
+				if (cachedTexture != null) {
+					SetIconSprite(consumption.mst_item_id, Utils.SpriteTool.CreateSprite(cachedTexture));
+					continue;
+				}
+				StartCoroutine(APIManager.Instance.CommonAPI.DownloadTexture(url, delegate(WWW www) {
 					// キャッシュに追加
 					TextureCacheManager.Instance.AddConsumption(cacheKey, www, (long)consumption.item_updated_at);
 					
@@ -83,7 +88,7 @@ namespace ObjectController {
 					SetIconSprite(consumption.mst_item_id, Utils.SpriteTool.CreateSprite(www.texture));
 				}, delegate() {
 					Debug.Log("dl failur");
-				}, null);
+				}));
 			}
 			
 			// The loop only starts the requests. The coroutine ends right away, and icons are set

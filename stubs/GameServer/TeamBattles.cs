@@ -15,8 +15,8 @@ namespace GameServer
         public int Y;
         public int Hp = 100;
         public int MaxHp = 100;
-        public int Act = 5;
-        public int MaxAct = 5;
+        public int Act = 3;
+        public int MaxAct = 3;
         /// <summary>1 team leader (or the boss), 0 flag, 2 member.</summary>
         public int PostId = 2;
         public int IsEsc;

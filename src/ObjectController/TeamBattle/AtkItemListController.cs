@@ -100,22 +100,20 @@ namespace ObjectController.TeamBattle
         {
             foreach (var possession in consumptionList)
             {
-                var uri = possession.item_thumb_medium_path;
-                // The file name is the MD5 of the URL, so each URL maps to one stable cache file.
-                var hashedFileName = StringUtils.ConvertToMD5(uri);
-                var loadPath = CachePath.ROOT_PATH + "/" + CachePath.CONSUMPTIONS_PATH + "/" + hashedFileName;
-                if (CachedFileManager.Instance.HasCachedFile(loadPath, possession.item_updated_at))
+                var uri = possession.item_path;
+                // The file name is the SHA1 of the URL, so each URL maps to one stable cache file.
+                var hashedFileName = BaseAPI.ConvSHA1(uri);
+                var cachedTexture = TextureCacheManager.Instance.FindConsumption(hashedFileName, (long)possession.item_updated_at);
+                if (cachedTexture != null)
                 {
-                    var www = new WWW("file://" + loadPath);
-                    yield return www;
-                    SetIconSprite(possession.id, SpriteTool.CreateSprite(www.texture));
+                    SetIconSprite(possession.mst_item_id, SpriteTool.CreateSprite(cachedTexture));
                 }
                 else
                 {
-                    var www = CommonAPI.DlTexture2D(uri, (ww) =>
+                    var www = APIManager.Instance.CommonAPI.DownloadTexture(uri, (ww) =>
                     {
-                        TextureCacheManager.Instance.AddConsumption(hashedFileName, ww, possession.item_updated_at);
-                        SetIconSprite(possession.id, SpriteTool.CreateSprite(ww.texture));
+                        TextureCacheManager.Instance.AddConsumption(hashedFileName, ww, (long)possession.item_updated_at);
+                        SetIconSprite(possession.mst_item_id, SpriteTool.CreateSprite(ww.texture));
                     }, () => {
                         Debug.Log("dl failur");
                     });

@@ -131,12 +131,13 @@ namespace UnityEngine
         }
 
         // A component the missing prefab would hold is added on first ask, filled as the prefab would be.
+        // A game script this object lacks but an ancestor holds is the ancestor's (Prefabs.HeldAbove).
         public Component GetComponent(Type type)
         {
             Component found = components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
             if (found == null && Prefabs.CanAdd(type))
             {
-                found = Prefabs.Add(this, type, fill: true);
+                found = Prefabs.HeldAbove(this, type) ?? Prefabs.Add(this, Prefabs.Held(this, type), fill: true);
             }
             return found;
         }

@@ -68,6 +68,38 @@ namespace UnityEngine
             return c;
         }
 
+        // A game script an ancestor holds: the scene puts each object it references under its holder, where the
+        // editor may have placed it beside it, so a script looking for its holder on its parent finds it higher up.
+        internal static Component HeldAbove(GameObject go, Type type)
+        {
+            if (!typeof(MonoBehaviour).IsAssignableFrom(type) || type.Assembly == typeof(MonoBehaviour).Assembly)
+            {
+                return null;
+            }
+            for (Transform t = go.transform.parent; t != null; t = t.parent)
+            {
+                Component c = t.gameObject.components.FirstOrDefault(x => type.IsInstanceOfType(x) && !x.destroyed);
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        // What a prefab (or its clone) asked for a script holds: the one subclass named after the prefab if the
+        // game has it (a "Boss" prefab asked for a base script holds the "Boss..." one), else the asked type.
+        internal static Type Held(GameObject go, Type type)
+        {
+            string prefab = go.name.Replace("(Clone)", "");
+            if ((!go.isPrefab && !go.name.EndsWith("(Clone)")) || prefab.Length == 0)
+            {
+                return type;
+            }
+            var named = type.Assembly.GetTypes().Where(t => t != type && type.IsAssignableFrom(t) && CanAdd(t) && t.Name.StartsWith(prefab, StringComparison.Ordinal)).ToList();
+            return named.Count == 1 ? named[0] : type;
+        }
+
         private static void Wake()
         {
             if (building > 0)
