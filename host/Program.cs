@@ -1,7 +1,8 @@
 // The host example: it does Unity's part. It starts the player loop at the first scene (the first argument,
 // LoadScene by default; --offline starts the device without network), runs the frames in real time and
 // passes the player's input, one command a line on standard input:
-//   tap NAME [ARG]   a tap on the button NAME, or the public method NAME of the scene (as the editor wires buttons)
+//   tap NAME [ARG]   a tap on the button NAME, or the public method NAME of the scene (as the editor wires buttons);
+//                    a number N for a method without argument taps only the Nth object that has it
 //   link URL         a link tapped in the web page
 //   back             the Android back key
 //   pause | resume   the app goes to the background and back
@@ -126,12 +127,22 @@ public static class Program
             }
             return;
         }
-        int called = 0;
-        foreach (var behaviour in EngineLoop.ActiveBehaviours())
+        var behaviours = EngineLoop.ActiveBehaviours().ToList();
+        // A number given to a method that takes no argument picks the Nth object that has it (an item of a list).
+        int nth = 0;
+        if (arg != null && int.TryParse(arg, out nth) && !behaviours.Any(b => Method(b, name, 1) != null))
         {
-            var method = behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == (arg == null ? 0 : 1));
-            if (method == null)
+            arg = null;
+        }
+        else
+        {
+            nth = 0;
+        }
+        int called = 0, seen = 0;
+        foreach (var behaviour in behaviours)
+        {
+            var method = Method(behaviour, name, arg == null ? 0 : 1);
+            if (method == null || (nth > 0 && ++seen != nth))
             {
                 continue;
             }
@@ -150,6 +161,12 @@ public static class Program
         {
             Console.WriteLine("[host] nothing to tap: " + name);
         }
+    }
+
+    private static MethodInfo Method(MonoBehaviour behaviour, string name, int parameters)
+    {
+        return behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameters);
     }
 
     private static void PrintScreen()
