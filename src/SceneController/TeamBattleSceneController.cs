@@ -394,8 +394,9 @@ namespace SceneController
             if (teamBattlesRecover != null)
             {
                 SendRecovery(teamBattlesRecover);
-                // The phase stays Initialize here. The coroutine that waits for Standby keeps
-                // waiting until something else moves the phase to Standby.
+                // The phase moves to Standby here too, so the refresh that waits for it runs and
+                // the polling starts.
+                _scenePhase = ScenePhase.Standby;
                 yield break;
             }
 
@@ -403,6 +404,7 @@ namespace SceneController
             if (teamBattlesThrow != null)
             {
                 Throw(teamBattlesThrow);
+                _scenePhase = ScenePhase.Standby;
                 yield break;
             }
 

@@ -64,7 +64,7 @@ namespace ObjectController.TeamBattle
                 return;
             }
             // The input guard blocks other taps while the dialog is open. Only cancel turns it off
-            // here. The ok path leaves it on and hides the list.
+            // here. The use path leaves it on and hides the list.
             InputGuard.SetActive(true);
             // create confirm dialog
             var cacheUrl = Define.Path.Resources.DialogPrefabs + "/ConsumptionConfirmContent";
@@ -77,12 +77,12 @@ namespace ObjectController.TeamBattle
             var dialogCtrl = UICtrl.RequestCreateSelectDialog();
             CreateConfirmDialog(dialogCtrl, content, () =>
                                 {
-                HideList();
-                UICtrl.RequestThrow(sendInfo);
+                InputGuard.SetActive(false);
             },
                                 () =>
             {
-                InputGuard.SetActive(false);
+                HideList();
+                UICtrl.RequestThrow(sendInfo);
             });
         }
 

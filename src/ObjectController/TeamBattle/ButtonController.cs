@@ -224,7 +224,7 @@ namespace ObjectController.TeamBattle {
 				ButtonArray[0].GetComponent<Image>().sprite = rMgr.LoadAsset<Sprite> ("btn_gvg_hooting");
 				ButtonArray [0].onClick.AddListener (OnClickHooting);
 				ButtonArray[1].GetComponent<Image>().sprite = rMgr.LoadAsset<Sprite> ("btn_gvg_recovery");
-				ButtonArray [1].onClick.AddListener (OnClickRecover);
+				ButtonArray [1].onClick.AddListener (OnClickThrow);
 				ButtonArray [2].gameObject.SetActive (false);
 			} else {
 				ButtonArray[0].GetComponent<Image>().sprite = rMgr.LoadAsset<Sprite> ("btn_gvg_attack");
