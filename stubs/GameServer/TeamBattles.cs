@@ -325,7 +325,7 @@ namespace GameServer
             answer["bg_file_key"] = "gve_bg_01";
             answer["attack_team"] = new Dictionary<string, object> { ["name"] = "爆走連合", ["leader_thumb"] = "/images/gve/avatars/2001_thumb.png" };
             answer["defence_team"] = new Dictionary<string, object> { ["name"] = "鬼瓦一家", ["leader_thumb"] = "/images/gve/boss1_thumb.png" };
-            answer["user_hooting_messages"] = new[] { new Dictionary<string, object> { ["message"] = "かかってこいや！" } };
+            answer["user_hooting_messages"] = new[] { new Dictionary<string, object> { ["message"] = "かかってこいや！" }, new Dictionary<string, object> { ["message"] = "押忍！" } };
             return answer;
         }
 
