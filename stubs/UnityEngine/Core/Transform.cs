@@ -31,8 +31,17 @@ namespace UnityEngine
             SetParent(newParent, true);
         }
 
+        // The hierarchy stays a tree: a transform set under itself or its own child keeps its parent, with an error.
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
+            for (Transform t = newParent; t != null; t = t.parentTransform)
+            {
+                if (t == this)
+                {
+                    Debug.LogError("Cannot set the parent of '" + gameObject.name + "' to itself or its child");
+                    return;
+                }
+            }
             Vector3 world = position;
             bool wasActive = gameObject.activeInHierarchy;
             var behaviours = GameObject.Behaviours(gameObject).ToList();
