@@ -56,6 +56,8 @@ namespace GameServer
         public int Busy;
         /// <summary>The entry is closed (register answers -2).</summary>
         public bool EntryClosed;
+        /// <summary>Milliseconds the answer of an item use comes late (the item is used at once), as on a slow network.</summary>
+        public int ItemAnswerDelayMs;
         public readonly Dictionary<string, TeamMember> Atks = new Dictionary<string, TeamMember>();
         public readonly Dictionary<string, TeamMember> Defs = new Dictionary<string, TeamMember>();
         public readonly List<TeamMember> OsAtks = new List<TeamMember>();
@@ -572,6 +574,8 @@ namespace GameServer
                 ? TeamUser(body, "hash_code", "hst_team_battle_id", "is_attacker", "target_user_code", "token", "possession_id", "use_item_count")
                 : TeamUser(body, "hash_code", "hst_team_battle_id", "is_attacker", "token", "possession_id", "use_item_count");
             if (user == null) return Results.StatusCode(403);
+            int delay;
+            IResult result;
             lock (Lock)
             {
                 TeamBattle b = TeamBattleOf(body["hst_team_battle_id"]);
@@ -627,8 +631,11 @@ namespace GameServer
                 {
                     answer["team_battle_end"] = b.EndState(user.Code, now);
                 }
-                return Json(answer);
+                delay = b.ItemAnswerDelayMs;
+                result = Json(answer);
             }
+            await Task.Delay(delay);
+            return result;
         }
     }
 }
