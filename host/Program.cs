@@ -1,8 +1,9 @@
 // The host example: it does Unity's part. It starts the player loop at the first scene (the first argument,
 // LoadScene by default; --offline starts the device without network), runs the frames in real time and
 // passes the player's input, one command a line on standard input:
-//   tap NAME [ARG]   a tap on the button NAME, or the public method NAME of the scene (as the editor wires buttons);
-//                    a number N for a method without argument taps only the Nth object that has it
+//   tap NAME [ARG]   a tap on the button NAME (the ARG-th of the buttons so named), or the public method NAME
+//                    of the scene's objects, given ARG (as the editor wires buttons); for a method without
+//                    argument ARG picks the ARG-th of the objects that have it (an item of a list)
 //   link URL         a link tapped in the web page
 //   back             the Android back key
 //   pause | resume   the app goes to the background and back
@@ -114,7 +115,7 @@ public static class Program
     private static void Tap(string name, string arg)
     {
         var button = EngineLoop.ActiveObjects().Where(go => go.name == name)
-            .SelectMany(go => go.GetComponents<Button>()).FirstOrDefault();
+            .SelectMany(go => go.GetComponents<Button>()).ElementAtOrDefault(int.TryParse(arg, out int index) ? index : 0);
         if (button != null)
         {
             if (button.interactable)
@@ -128,21 +129,18 @@ public static class Program
             return;
         }
         var behaviours = EngineLoop.ActiveBehaviours().ToList();
-        // A number given to a method that takes no argument picks the Nth object that has it (an item of a list).
-        int nth = 0;
-        if (arg != null && int.TryParse(arg, out nth) && !behaviours.Any(b => Method(b, name, 1) != null))
+        // A number given to a method that takes no argument picks the ARG-th of the objects that have it (from 0).
+        int pick = -1;
+        if (arg != null && int.TryParse(arg, out int nth) && !behaviours.Any(b => Method(b, name, 1) != null))
         {
+            pick = nth;
             arg = null;
-        }
-        else
-        {
-            nth = 0;
         }
         int called = 0, seen = 0;
         foreach (var behaviour in behaviours)
         {
             var method = Method(behaviour, name, arg == null ? 0 : 1);
-            if (method == null || (nth > 0 && ++seen != nth))
+            if (method == null || (pick >= 0 && seen++ != pick))
             {
                 continue;
             }
@@ -174,6 +172,10 @@ public static class Program
         Console.WriteLine("[screen] scene " + SceneManager.GetActiveScene().name);
         foreach (var go in EngineLoop.ActiveObjects())
         {
+            foreach (var button in go.GetComponents<Button>())
+            {
+                Console.WriteLine("[screen] button " + go.name + (button.image != null && button.image.sprite != null ? " " + button.image.sprite.name : ""));
+            }
             foreach (var text in go.GetComponents<Text>())
             {
                 if (text.enabled && !string.IsNullOrEmpty(text.text))
@@ -185,7 +187,9 @@ public static class Program
         foreach (var webView in UnityEngine.Object.FindObjectsOfType<UniWebView>())
         {
             string state = webView.IsShown ? "shown" : "hidden";
-            Console.WriteLine("[screen] webview " + state + " " + webView.url + " \"" + webView.PageTitle + "\" " + webView.PageBody);
+            var insets = webView.insets;
+            Console.WriteLine("[screen] webview " + state + " " + webView.url + " \"" + webView.PageTitle + "\" " + webView.PageBody
+                + " [insets " + insets.top + "," + insets.left + "," + insets.bottom + "," + insets.right + "]");
         }
         Console.WriteLine("[screen] end");
     }

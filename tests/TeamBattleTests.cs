@@ -117,7 +117,7 @@ public class TeamBattleTests : IDisposable
         game.WaitForScreen(@"ValueText:\s+0 /\s+3");
         Battle(b => b.Insider("6004").Act = 3);
         game.WaitForScreen(@"ValueText:\s+3 /\s+3");
-        game.Send("tap OnClick 6");
+        game.Send("tap OnClick 5");
         game.Send("tap ButtonArray[0]");
         game.WaitForScreen(@"ValueText:\s+2 /\s+3");
         Assert.Equal(80, Battle(b => b.Defs["def_e1"].Hp));
@@ -133,12 +133,12 @@ public class TeamBattleTests : IDisposable
         game.WaitForScreen(@"ValueText:\s+2 /\s+3");
         // The hp item on a full hp: a toast, nothing sent.
         game.Send("tap ButtonArray[1]");
-        game.Send("tap OnClickUseItem 2");
+        game.Send("tap OnClickUseItem 1");
         game.WaitForScreen(@"DescriptionText: からあげを1個使用してHPを回復します");
         game.Send("tap OnClickCancel");
         game.WaitFor(@"^\[toast\] ステータスが全快だから回復しないぜ！");
         game.Send("tap ButtonArray[1]");
-        game.Send("tap OnClickUseItem 1");
+        game.Send("tap OnClickUseItem 0");
         game.WaitForScreen(@"DescriptionText: エナジードリンクを1個使用して行動力を回復します");
         game.Send("tap OnClickCancel");
         game.WaitForScreen(@"ValueText:\s+3 /\s+3");
@@ -153,7 +153,7 @@ public class TeamBattleTests : IDisposable
         using var game = Join("6006");
         game.WaitForScreen(@"FriendOutsiderCountText: 出番まであと1人");
         game.Send("tap ButtonArray[1]");
-        game.Send("tap OnClickUseItem 3");
+        game.Send("tap OnClickUseItem 2");
         game.WaitForScreen(@"DescriptionText: 空き缶を1個使用");
         game.Send("tap OnClickCancel");
         game.WaitForScreen(@"LeaderHpText:\s+970 / 1000");
@@ -169,7 +169,7 @@ public class TeamBattleTests : IDisposable
         Battle(b => { b.MaxInsiders = 2; b.OsPollMs = 500; });
         using var game = Join("6007");
         game.Send("tap ButtonArray[0]");
-        game.Send("tap OnClickMessage 1");
+        game.Send("tap OnClickMessage 0");
         game.WaitForScreen(@"Ticker\(Clone\): Player6007「かかってこいや！」");
         Assert.Equal(1, Device.Requests(@"POST /api/team_battles/hoot.json -> 200"));
     }
@@ -270,7 +270,7 @@ public class TeamBattleTests : IDisposable
             // The server uses the item but its answer comes too late: the game stops before it.
             Battle(b => b.ItemAnswerDelayMs = 5000);
             first.Send("tap ButtonArray[1]");
-            first.Send("tap OnClickUseItem 1");
+            first.Send("tap OnClickUseItem 0");
             first.Send("tap OnClickCancel");
             Assert.True(SpinWait.SpinUntil(() => Battle(b => GameServer.Server.TeamItemsOf("6013").Find(i => i.Id == 2).Count) == 1, 20000));
             first.Send("quit");

@@ -70,14 +70,14 @@ namespace ObjectController {
 		public IEnumerator DownloadConsumptionTextures(List<ResponceData.UserConsumptionPossessions> consumptionList) {
 			// 使役コンスーマブル
 			foreach (ResponceData.UserConsumptionPossessions consumption  in consumptionList) {
-				// The cache key comes from the item id and the URL is the item's image path.
-				// item_updated_at is passed so the cache can be compared against it.
+				// The cache key comes from the item id and the URL is the item's path. A cached icon
+				// is used unless it is older than item_updated_at.
 				string cacheKey = "consumption_" + consumption.mst_item_id.ToString();
 				string url = consumption.item_path;
 
-				Texture2D cachedTexture = TextureCacheManager.Instance.FindConsumption(cacheKey, (long)consumption.item_updated_at);
-				if (cachedTexture != null) {
-					SetIconSprite(consumption.mst_item_id, Utils.SpriteTool.CreateSprite(cachedTexture));
+				Texture2D cached = TextureCacheManager.Instance.FindConsumption(cacheKey, (long)consumption.item_updated_at);
+				if (cached != null) {
+					SetIconSprite(consumption.mst_item_id, Utils.SpriteTool.CreateSprite(cached));
 					continue;
 				}
 				StartCoroutine(APIManager.Instance.CommonAPI.DownloadTexture(url, delegate(WWW www) {
