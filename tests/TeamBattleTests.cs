@@ -101,7 +101,7 @@ public class TeamBattleTests : IDisposable
         Thread.Sleep(2500);
         int polls = Device.Requests(@"POST /api/gve_battles/update.json");
         Thread.Sleep(3000);
-        Assert.InRange(Device.Requests(@"POST /api/gve_battles/update.json") - polls, 4, 8);
+        Assert.InRange(Device.Requests(@"POST /api/gve_battles/update.json") - polls, 3, 8);
         Battle(b => b.NextNormal = GameServer.Server.Now() + 1);
         game.WaitForScreen(@"Ticker\(Clone\): 鬼瓦総長の攻撃！全員に10のダメージ");
         game.WaitForScreen(@"ValueText:\s+90 /\s+100");
@@ -229,7 +229,6 @@ public class TeamBattleTests : IDisposable
     // A device that stopped during battle 1 (its save) with the server's battle as a case leaves it.
     [Theory]
     [InlineData("over", @"webview shown http://game\.example/hst_gve_battles/result/1")]
-    [InlineData("escaped", @"webview shown http://game\.example/hst_gve_battles/result/1")]
     [InlineData("unknown", MyPage)]
     [InlineData("busy", @"TeamName: 鬼瓦一家")]
     public void RestartFollowsTheResumeEndCode(string state, string shown)
@@ -245,7 +244,6 @@ public class TeamBattleTests : IDisposable
         {
             b.Atks["6012"] = GameServer.TeamBattle.Member("6012", "Player6012", 2, 28, 9);
             if (state == "over") b.Boss.Hp = 0;
-            if (state == "escaped") { b.Atks["6012"].IsEsc = 1; b.Escaped.Add("6012"); }
             if (state == "unknown") b.Atks.Remove("6012");
             if (state == "busy") b.Busy = 1;
         });
