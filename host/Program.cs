@@ -2,7 +2,8 @@
 // LoadScene by default; --offline starts the device without network), runs the frames in real time and
 // passes the player's input, one command a line on standard input:
 //   tap NAME [ARG]   a tap on the button NAME (the ARG-th of the buttons so named), or the public method NAME
-//                    of the scene's objects, given ARG (as the editor wires buttons)
+//                    of the scene's objects, given ARG (as the editor wires buttons); for a method without
+//                    argument ARG picks the ARG-th of the objects that have it (an item of a list)
 //   link URL         a link tapped in the web page
 //   back             the Android back key
 //   pause | resume   the app goes to the background and back
@@ -127,12 +128,19 @@ public static class Program
             }
             return;
         }
-        int called = 0;
-        foreach (var behaviour in EngineLoop.ActiveBehaviours())
+        var behaviours = EngineLoop.ActiveBehaviours().ToList();
+        // A number given to a method that takes no argument picks the ARG-th of the objects that have it (from 0).
+        int pick = -1;
+        if (arg != null && int.TryParse(arg, out int nth) && !behaviours.Any(b => Method(b, name, 1) != null))
         {
-            var method = behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == (arg == null ? 0 : 1));
-            if (method == null)
+            pick = nth;
+            arg = null;
+        }
+        int called = 0, seen = 0;
+        foreach (var behaviour in behaviours)
+        {
+            var method = Method(behaviour, name, arg == null ? 0 : 1);
+            if (method == null || (pick >= 0 && seen++ != pick))
             {
                 continue;
             }
@@ -151,6 +159,12 @@ public static class Program
         {
             Console.WriteLine("[host] nothing to tap: " + name);
         }
+    }
+
+    private static MethodInfo Method(MonoBehaviour behaviour, string name, int parameters)
+    {
+        return behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameters);
     }
 
     private static void PrintScreen()
