@@ -20,8 +20,7 @@ public class LaunchTests : IDisposable
         using var game = new GameSession(Device.WithSavedUser("1001"));
         game.WaitFor(@"\[server\] GET /asset_bundles/android/catalog.txt|\[log\] Start PreLoad");
         game.WaitFor(@"load Audio/BGM/BGM001");
-        var screen = game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=");
-        Assert.Contains(screen, l => l.Contains("\"My Page\"") && l.Contains("1001"));
+        game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=.*""My Page"".*1001");
         Assert.Equal(1, Device.Requests(@"POST /api/user_login.json -> 200"));
         Assert.True(Device.Requests(@"GET /api/app_menus.json\?hash_code=.* -> 200") >= 1);
     }
@@ -40,8 +39,7 @@ public class LaunchTests : IDisposable
         UnityEngine.PlayerPrefs.DeleteAll();
 
         using var game = new GameSession(device);
-        var screen = game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=");
-        Assert.Contains(screen, l => l.Contains("1002"));
+        game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=.*user_code: 1002");
     }
 
     [Fact]
@@ -138,10 +136,11 @@ public class LaunchTests : IDisposable
         game.WaitForScreen(@"アプリのバージョンアップがあるぜ");
         game.Send("tap OnClickOk");
         game.WaitFor(@"^\[openurl\] market://details\?id=");
+        game.Send("wait 0.1");
         game.Send("pause");
         game.Send("resume");
-        game.WaitForScreen(@"アプリのバージョンアップがあるぜ");
         Assert.Equal(2, Device.Requests(@"POST /api/user_login.json -> 200", 2));
+        game.WaitForScreen(@"アプリのバージョンアップがあるぜ");
         game.Send("tap OnClickCancel");
         game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=");
     }

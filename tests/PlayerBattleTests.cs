@@ -152,6 +152,7 @@ public class PlayerBattleTests : IDisposable
         game.Send("tap OnClickEscape");
         game.WaitForScreen(@"MessageText: 逃走すると、今戦ってるヤツとは再戦できないぜ");
         game.Send("tap OnClickOk");
+        game.Send("wait 0.1");
         game.Send("tap OnClickEscape");
         game.WaitForScreen(@"MessageText: 逃走すると");
         game.Send("tap OnClickCancel");

@@ -254,6 +254,7 @@ public class RaidBattleTests : IDisposable
         game.Send("tap OnClickEscape");
         game.WaitForScreen(@"MessageText: 一旦体制を立て直すのもありだぜ！\\nバックレるか？");
         game.Send("tap OnClickOk");
+        game.Send("wait 0.1");
         game.Send("tap OnClickEscape");
         game.WaitForScreen(@"MessageText: 一旦体制を立て直す");
         game.Send("tap OnClickCancel");
