@@ -87,6 +87,7 @@ public class PlayerBattleTests : IDisposable
         Assert.Contains(screen, l => l.EndsWith("NameLevel: ライバル （Lv1）"));
         Assert.Equal(new[] { "25 /   25", "20 /   20", "100 /  100", "100 /  100" }, Gauges(screen).Select(l => l.Split(": ")[1].Trim()));
         Assert.Contains(screen, l => l.EndsWith("PossessionCnt: 3"));
+        Assert.DoesNotContain("[error]", game.Output.Substring(game.Output.IndexOf("[scene] BattleScene")));
         Assert.Equal(1, Device.Requests(@"GET /api/player_battle_info.json\?enemy_user_code=9999.* -> 404"));
         foreach (string image in new[] { "avatars/thumb_user1101", "avatars/npc2002", "bikes/npc2002", "bgs/npc2002", "effects/npc2002", "items/1" })
         {

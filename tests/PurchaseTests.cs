@@ -113,6 +113,22 @@ public class PurchaseTests : IDisposable
     }
 
     [Fact]
+    public void WithoutMenuBarTheDialogOpensAndCloses()
+    {
+        // app_menus.json fails at login, so the page has no menu bar.
+        GameServer.Server.Settings.Mode = "menus403";
+        using var game = new GameSession(Device.WithSavedUser("7008"));
+        game.WaitForScreen(@"MessageText: メニュー情報の取得に失敗したぜ。");
+        game.Send("tap OnClickClose");
+        game.Send("wait 0.1");
+        game.Send("link uniwebview://open_store");
+        Assert.Contains(WaitForProducts(game), l => l.StartsWith("[screen] webview hidden"));
+        game.Send("tap OnCrickClose");
+        var screen = game.WaitForScreen(@"webview shown http://game\.example/my_pages.*\[insets 0,0,0,0\]$");
+        Assert.DoesNotContain(screen, l => l.Contains("PriceText"));
+    }
+
+    [Fact]
     public void PurchaseLeftUnfinishedIsSentAgainOnTheNextStart()
     {
         // The app is closed while the cancel of an unpaid purchase is on its way.

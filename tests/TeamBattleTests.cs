@@ -144,6 +144,7 @@ public class TeamBattleTests : IDisposable
         game.WaitForScreen(@"ValueText:\s+3 /\s+3");
         Assert.Equal(1, Device.Requests(@"POST /api/team_battles/recover.json -> 200"));
         Assert.Equal(1, Battle(b => GameServer.Server.TeamItemsOf("6005").Find(i => i.Id == 2).Count));
+        Assert.DoesNotContain("Cannot set the parent", game.Output);
     }
 
     [Fact]

@@ -53,8 +53,14 @@ public class WebLinkTests : IDisposable
         game.WaitForScreen(@"ユーザー登録に失敗したぜ。");
         Assert.Contains(game.Screen(), l => l.Contains("webview shown http://game.example/my_pages"));
         game.Send("tap OnClickClose");
+        // The refused registration kept the saved user.
+        game.Send("wait 0.1");
+        game.Send("tap ButtonPrefab(Clone) 1");
+        game.WaitForScreen(@"webview shown http://game\.example/teams\?hash_code=.* Team user_code: 1011");
 
         game.Send("link uniwebview://user_regist?name=Jiro&bike_type=2&gender=2");
+        game.WaitForScreen(@"既に下記のユーザー番号");
+        game.Send("tap OnClickOk");
         game.WaitFor(@"^\[scene\] RegistScene");
         game.WaitForScreen(MyPage + ".*name: Jiro");
     }
@@ -65,6 +71,9 @@ public class WebLinkTests : IDisposable
         GameServer.Server.Users["1020"] = new GameServer.User { Code = "1020", Pass = "pw1020", Name = "Taken", ReauthorizeCode = "R1020" };
         using var game = new GameSession();
         game.WaitForScreen(@"webview shown http://game\.example/top_pages");
+        // A handler that throws is logged, as a script callback's exception is, and the game goes on.
+        game.Send("link uniwebview://user_reauthorize?user_code=1020");
+        game.WaitFor(@"^\[error\] System\.Collections\.Generic\.KeyNotFoundException");
         game.Send("link uniwebview://user_reauthorize?user_code=1020&reauthorize_code=WRONG");
         game.WaitForScreen(@"ユーザー認証に失敗したぜ。");
         game.Send("tap OnClickClose");

@@ -218,7 +218,6 @@ namespace GameManager
                     ShowMessage(string.Format(Define.Dialog.Message.UserOverwriiteCancel, userCode, Define.ExternalServer.Support.URL));
                     return;
                 }
-                userDataModel.DeleteSaveData();
                 RegistUser(args);
             });
         }

@@ -97,7 +97,10 @@ namespace SceneController
             }
 
             GameManager.WebviewManager.Instance.HideWebview();
-            MenuBar.Hide(true);
+            if (MenuBar != null)
+            {
+                MenuBar.Hide(true);
+            }
             PurchaseCtrl.Show();
             StartCoroutine(PurchaseCtrl.Init());
         }
@@ -107,7 +110,10 @@ namespace SceneController
             PurchaseCtrl.Hide();
             GameManager.WebviewManager.Instance.ShowWebview(false);
             GameManager.WebviewManager.Instance.ReloadURL(false);
-            MenuBar.Show();
+            if (MenuBar != null)
+            {
+                MenuBar.Show();
+            }
         }
 
         protected override void ExecDerivativePauseAction()

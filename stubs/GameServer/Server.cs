@@ -16,7 +16,7 @@ namespace GameServer
     public class Settings
     {
         /// <summary>normal | maintenance503 | maintenance_html | error500 (every /api/ request)
-        /// | forbidden403 | notfound404 | badrequest400 (api/user_login.json only).</summary>
+        /// | forbidden403 | notfound404 | badrequest400 (api/user_login.json only) | menus403 (api/app_menus.json only).</summary>
         public string Mode = "normal";
         /// <summary>latest | updated (optional update) | force_updated (forced update).</summary>
         public string AppVersionStatus = "latest";
@@ -260,6 +260,7 @@ namespace GameServer
                 if (mode == "notfound404") { ctx.Response.StatusCode = 404; return; }
                 if (mode == "badrequest400") { ctx.Response.StatusCode = 400; return; }
             }
+            if (path == "/api/app_menus.json" && mode == "menus403") { ctx.Response.StatusCode = 403; return; }
             await next();
         }
 

@@ -94,9 +94,17 @@ public class UniWebView : MonoBehaviour
         var message = new UniWebViewMessage(link);
         if (message.scheme != null && schemes.Contains(message.scheme))
         {
-            if (OnReceivedMessage != null)
+            // The message reaches the game in a script callback: an exception there is logged and the game goes on.
+            try
             {
-                OnReceivedMessage(this, message);
+                if (OnReceivedMessage != null)
+                {
+                    OnReceivedMessage(this, message);
+                }
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
             }
             return;
         }

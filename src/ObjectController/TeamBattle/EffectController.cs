@@ -303,8 +303,8 @@ namespace ObjectController.TeamBattle
 			// エフェクトの生成
 			var newRecoveryEffectObj = Instantiate(prefab) as Transform;
 			
-			// The object is made its own parent here.
-			newRecoveryEffectObj.SetParent(newRecoveryEffectObj, false);
+			// Parented under this controller, the effect layer, as the fall effects are.
+			newRecoveryEffectObj.SetParent(transform, false);
 			
 			// 生成したエフェクトのそれぞれの値を設定
 			newRecoveryEffectObj.position = targetPos;

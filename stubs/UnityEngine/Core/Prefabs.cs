@@ -12,8 +12,9 @@ namespace UnityEngine
 {
     internal static class Prefabs
     {
-        // Every serialized array gets this many elements, since the scene that sets its length is missing.
-        internal const int ArrayLength = 3;
+        // Every serialized array gets this many elements, since the scene that sets its length is missing:
+        // enough for the fixed indexes the scripts read (up to 2) and even, for the loops that fill pairs.
+        internal const int ArrayLength = 4;
         private const int MaxDepth = 8;
 
         private static int building;
@@ -37,8 +38,9 @@ namespace UnityEngine
             return art;
         }
 
-        // Adds a component; when filled it gets what its prefab would hold. Life cycle runs once the build ends.
-        internal static Component Add(GameObject go, Type type, bool fill)
+        // Adds a component; when filled it gets what its prefab would hold. Life cycle runs once the build ends,
+        // the objects it holds first, so they are awake before the script that holds them.
+        internal static Component Add(GameObject go, Type type, bool fill, int depth = 0)
         {
             if (typeof(Transform).IsAssignableFrom(type))
             {
@@ -53,7 +55,7 @@ namespace UnityEngine
                 go.components.Add(c);
                 if (fill)
                 {
-                    Fill(c, 0);
+                    Fill(c, depth);
                 }
                 if (c is Behaviour b && !go.isPrefab)
                 {
@@ -185,17 +187,7 @@ namespace UnityEngine
             {
                 return child.transform;
             }
-            building++;
-            try
-            {
-                var made = Add(child, type, false);
-                Fill(made, depth + 1);
-                return made;
-            }
-            finally
-            {
-                building--;
-            }
+            return Add(child, type, true, depth + 1);
         }
 
         // Resources.Load: a prefab outside the scene holding the asked component, or a blank placeholder.
