@@ -367,6 +367,7 @@ public class PlayerBattleTests : IDisposable
         Assert.True(restored.RestoreBattleInfoFromSaveData(1150, 0));
         Assert.Equal(30f, restored.RemainingTime);
         Assert.Equal(50 + 5 * 7, restored.PlayerStatusInfo.hp);
+        Assert.False(restored.IsPlayerRecoveryAutomatically());
         restored.UpdateServerTimeAtDeltaTime(31f);
         Assert.True(restored.IsTimeOut() && restored.IsFinish());
         Assert.Equal(0f, restored.RemainingTime);

@@ -392,13 +392,13 @@ namespace Model
         #region バトルフロー管理
         public void StartBattle()
         {
-            SaveBattleStatus(BattleStatus.OnBattle);
-
             // セーブデータがあるなら開始時刻が決まってるので調整しない
             if (!IsSaveDataLoaded)
             {
                 BattleTime.Start = BattleTime.ServerSync;
             }
+
+            SaveBattleStatus(BattleStatus.OnBattle);
         }
 
         public void IncrementTotalTurn()
@@ -974,40 +974,37 @@ namespace Model
 
         public void PlayerRecoverAutomatically()
         {
-            int hpRecovery = CalcRecoveryValue(BattleTime.NextHPRecovery,
+            int hpRecovery = CalcRecoveryValue(ref BattleTime.NextHPRecovery,
                 _autoRecoverys.hp_recovery_unit_seconds, _autoRecoverys.hp_recovery_per_unit,
                 PlayerStatusInfo.hp, PlayerStatusInfo.max_hp);
             if (hpRecovery > 0)
             {
                 _autoRecoverys.hp_last_recovered_at = BattleTime.ServerSync;
-                BattleTime.NextHPRecovery += _autoRecoverys.hp_recovery_unit_seconds;
                 RecoverPlayerHP(hpRecovery);
             }
 
-            int mpRecovery = CalcRecoveryValue(BattleTime.NextMPRecovery,
+            int mpRecovery = CalcRecoveryValue(ref BattleTime.NextMPRecovery,
                 _autoRecoverys.mp_recovery_unit_seconds, _autoRecoverys.mp_recovery_per_unit,
                 PlayerStatusInfo.mp, PlayerStatusInfo.max_mp);
             if (mpRecovery > 0)
             {
                 _autoRecoverys.mp_last_recovered_at = BattleTime.ServerSync;
-                BattleTime.NextMPRecovery += _autoRecoverys.mp_recovery_unit_seconds;
                 RecoverPlayerMP(mpRecovery);
             }
 
-            int actRecovery = CalcRecoveryValue(BattleTime.NextActRecovery,
+            int actRecovery = CalcRecoveryValue(ref BattleTime.NextActRecovery,
                 _autoRecoverys.act_recovery_unit_seconds, _autoRecoverys.act_recovery_per_unit,
                 PlayerStatusInfo.act, PlayerStatusInfo.max_act);
             if (actRecovery > 0)
             {
                 _autoRecoverys.act_last_recovered_at = BattleTime.ServerSync;
-                BattleTime.NextActRecovery += _autoRecoverys.act_recovery_unit_seconds;
                 RecoverPlayerAct(actRecovery);
             }
 
             SaveData();
         }
 
-        private int CalcRecoveryValue(int nextRecovery, int recoverySpan_sec, int recoveryUnit, int currentStatus,
+        private int CalcRecoveryValue(ref int nextRecovery, int recoverySpan_sec, int recoveryUnit, int currentStatus,
             int maxStatus)
         {
             var currentTime = (int)BattleTime.ServerSync;

@@ -111,8 +111,7 @@ namespace Model
 		/// </summary>
 		public int GetCoin
 		{
-			// This reads get_gold, the same field as GetGold.
-			get { return _userRewards.get_gold; }
+			get { return _userRewards.get_coin; }
 		}
 
 		/// <summary>
