@@ -241,6 +241,7 @@ public class TeamBattleTests : IDisposable
         save.HstTeamBattleId = "1";
         save.IsGvE = true;
         save.Save();
+        Assert.True(new Model.TeamBattlesModel().LoadModelData().IsGvE);
         Battle(b =>
         {
             b.Atks["6012"] = GameServer.TeamBattle.Member("6012", "Player6012", 2, 28, 9);
@@ -304,6 +305,11 @@ public class TeamBattleTests : IDisposable
         Battle(b => { b.MaxInsiders = 2; b.OsPollMs = 500; });
         using var game = Join("6014");
         game.WaitForScreen(@"FriendOutsiderCountText: 出番まであと1人");
+        // An outsider behind comes and goes again before the free place.
+        Battle(b => b.OsAtks.Add(GameServer.TeamBattle.Member("6098", "Player6098", 2, 0, 0)));
+        Thread.Sleep(2000);
+        Battle(b => b.OsAtks.RemoveAll(m => m.Code == "6098"));
+        Thread.Sleep(2000);
         Battle(b => b.Atks["2002"].Hp = 0);
         Assert.True(SpinWait.SpinUntil(() => Battle(b => b.Insider("6014") != null), 10000));
         Thread.Sleep(2000);

@@ -363,7 +363,7 @@ namespace Model
 			ExitAtkOutsiders = new List<JsonData>();
 			
 			for (int i=0; i<CurrentAtkOutsiders.Count; i++) {
-				if (CurrentAtkOutsiders[i]["user_code"].ToString() != attackers[currentOutsiderIndex]["user_code"].ToString()) {
+				if (currentOutsiderIndex >= attackers.Count || CurrentAtkOutsiders[i]["user_code"].ToString() != attackers[currentOutsiderIndex]["user_code"].ToString()) {
 					ExitAtkOutsiders.Add(CurrentAtkOutsiders[i]);
 				} else {
 					int curOutsiderOrder = (int)CurrentAtkOutsiders[i]["os_order"];
@@ -409,7 +409,7 @@ namespace Model
 			ExitDefOutsiders = new List<JsonData>();
 			
 			for (int i=0; i<CurrentDefOutsiders.Count; i++) {
-				if (CurrentDefOutsiders[i]["user_code"].ToString() != defenders[currentOutsiderIndex]["user_code"].ToString()) {
+				if (currentOutsiderIndex >= defenders.Count || CurrentDefOutsiders[i]["user_code"].ToString() != defenders[currentOutsiderIndex]["user_code"].ToString()) {
 					ExitDefOutsiders.Add(CurrentDefOutsiders[i]);
 				} else {
 					int curOutsiderOrder = (int)CurrentDefOutsiders[i]["os_order"];
@@ -1332,7 +1332,7 @@ namespace Model
 		public TeamBattlesModel LoadModelData()
 		{
 			_hstTeamBattleId = SavableSingleton<TeamBattleSaveData>.Instance.HstTeamBattleId;
-			_isGvE = IsGvE;
+			_isGvE = SavableSingleton<TeamBattleSaveData>.Instance.IsGvE;
 			CurrentAtkHootingNo = SavableSingleton<TeamBattleSaveData>.Instance.CurrentAtkHootingNo;
 			CurrentDefHootingNo = SavableSingleton<TeamBattleSaveData>.Instance.CurrentDefHootingNo;
 			return this;
