@@ -314,7 +314,7 @@ namespace API
             foreach (var key in dict.Keys)
             {
                 var v = dict[key];
-                list.Add(string.Format("{0}={1}", Uri.EscapeUriString (key), Uri.EscapeUriString(v)));
+                list.Add(string.Format("{0}={1}", Uri.EscapeUriString (key), Uri.EscapeDataString(v)));
             }
             return "?" + string.Join("&", list.ToArray());
         }
