@@ -723,7 +723,7 @@ namespace Model
         public void UpdateBattleTime(long connectionDelay_ms)
         {
             //通信時間(往復分)の前半分を加算して補正する
-            CurrentSec = ServerTime +  ( connectionDelay_ms / 1000 / 2);
+            CurrentSec = ServerTime +  ( connectionDelay_ms / 1000.0 / 2);
         }
 
         /// <summary>
