@@ -125,9 +125,9 @@ namespace Model
                 {
                     Define.String.ExternalInfoCode.Separator
                 }, StringSplitOptions.RemoveEmptyEntries);
+                Utils.DeviceInfoUtil.Instance.SetDeviceHash(array[2]);
                 this._userCode = array[0];
                 this._passWd = array[1];
-                Utils.DeviceInfoUtil.Instance.SetDeviceHash(array[2]);
                 this.IsLoadFromExternalData = true;
                 result = true;
             }
