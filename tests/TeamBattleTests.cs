@@ -145,6 +145,18 @@ public class TeamBattleTests : IDisposable
         Assert.Equal(1, Device.Requests(@"POST /api/team_battles/recover.json -> 200"));
         Assert.Equal(1, Battle(b => GameServer.Server.TeamItemsOf("6005").Find(i => i.Id == 2).Count));
         Assert.DoesNotContain("Cannot set the parent", game.Output);
+        // The last drink was used elsewhere: the server refuses, and after its message the polling goes on.
+        Battle(b => GameServer.Server.TeamItemsOf("6005").Find(i => i.Id == 2).Count = 0);
+        game.Send("tap ButtonArray[0]");
+        game.WaitForScreen(@"ValueText:\s+2 /\s+3");
+        game.Send("tap ButtonArray[1]");
+        game.Send("tap OnClickUseItem 0");
+        game.WaitForScreen(@"DescriptionText: エナジードリンクを1個使用して行動力を回復します");
+        game.Send("tap OnClickCancel");
+        game.WaitForScreen(@"MessageText: アイテムを所持していないため");
+        game.Send("tap OnClickClose");
+        int polls = Device.Requests(@"POST /api/gve_battles/update.json");
+        Assert.True(Device.Requests(@"POST /api/gve_battles/update.json", polls + 2) >= polls + 2);
     }
 
     [Fact]
@@ -162,6 +174,15 @@ public class TeamBattleTests : IDisposable
         game.Send("tap ButtonArray[1]");
         game.WaitForScreen(@"PossessionCnt: 4");
         Assert.Equal(1, Device.Requests(@"POST /api/team_battles/throw.json -> 200"));
+        // The cans were used up elsewhere: the server refuses the throw, and after its message the polling goes on.
+        Battle(b => GameServer.Server.TeamItemsOf("6006").Find(i => i.Type.StartsWith("atk")).Count = 0);
+        game.Send("tap OnClickUseItem 2");
+        game.WaitForScreen(@"DescriptionText: 空き缶を1個使用");
+        game.Send("tap OnClickCancel");
+        game.WaitForScreen(@"MessageText: アイテムを所持していないため");
+        game.Send("tap OnClickClose");
+        int polls = Device.Requests(@"POST /api/gve_battles/update.json");
+        Assert.True(Device.Requests(@"POST /api/gve_battles/update.json", polls + 2) >= polls + 2);
     }
 
     [Fact]
@@ -173,6 +194,15 @@ public class TeamBattleTests : IDisposable
         game.Send("tap OnClickMessage 0");
         game.WaitForScreen(@"Ticker\(Clone\): Player6007「かかってこいや！」");
         Assert.Equal(1, Device.Requests(@"POST /api/team_battles/hoot.json -> 200"));
+        // Out of the battle before the next poll: the server refuses the hoot, and that poll still comes and leaves.
+        Battle(b => b.OsPollMs = 5000);
+        int polls = Device.Requests(@"POST /api/gve_battles/update.json");
+        Device.Requests(@"POST /api/gve_battles/update.json", polls + 1);
+        Battle(b => b.OsAtks.RemoveAll(m => m.Code == "6007"));
+        game.Send("tap ButtonArray[0]");
+        game.Send("tap OnClickMessage 0");
+        game.WaitForScreen(MyPage, 30);
+        Assert.Equal(2, Device.Requests(@"POST /api/team_battles/hoot.json -> 200"));
     }
 
     [Fact]

@@ -258,14 +258,13 @@ namespace SceneController
                                 (
                                     (bool b) =>
                                     {
+                                        // The flag is cleared before the retry, which sets it
+                                        // again while it is in flight.
+                                        OnConnection = false;
                                         // はい
                                         if (teamBattlesModel.IsNeedResendApi())
                                         {
-                                            // The retry sets OnConnection again, then this line
-                                            // clears it straight away. While that retry is in
-                                            // flight the flag reads false.
                                             Throw(teamBattlesThrow);
-                                            OnConnection = false;
                                         }
                                     }
                                 )
@@ -713,6 +712,7 @@ namespace SceneController
                                 (
                                     (bool b) =>
                                     {
+                                        OnConnection = false;
                                         // はい
                                         if (teamBattlesModel.IsNeedResendApi())
                                         {
@@ -779,6 +779,7 @@ namespace SceneController
                                 (
                                     (bool b) =>
                                     {
+                                        OnConnection = false;
                                         // はい
                                         if (teamBattlesModel.IsNeedResendApi())
                                         {
@@ -818,6 +819,7 @@ namespace SceneController
                         if (!teamBattlesModel.IsAPISuccess())
                         {
                             Debug.Log("result api failure");
+                            LoadTeamPage();
                             return;
                         }
 
@@ -848,6 +850,7 @@ namespace SceneController
                 ), (
                     ()=>
                     {
+                        LoadTeamPage();
                     }
                 ));
         }
@@ -877,6 +880,10 @@ namespace SceneController
                         if (teamBattlesModel.IsRequestSuccess())
                         {
                             StartCoroutine(UpdateAllSceneObject(teamBattlesModel));
+                        }
+                        else
+                        {
+                            OnConnection = false;
                         }
                     }
                 ),
