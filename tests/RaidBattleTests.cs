@@ -277,8 +277,13 @@ public class RaidBattleTests : IDisposable
         Assert.Equal(0, SavedRaid(device).HstRaidBattleId);
 
         EnterByLink(game, late);
+        int polls = Device.Requests(Update, Device.Requests(Update) + 1);
         late.LimitTime = Server.Now() - 1;
+        // A poll finds the time up; an attack tapped during the time-out that follows is not sent.
+        Device.Requests(Update, polls + 1);
+        game.Send("tap OnClickEnemyAttack");
         game.WaitForScreen(ResultPage(late, "時間切れ"));
+        Assert.Equal(polls + 1, Device.Requests(Update));
 
         Server.FighterOf(user).Hp = 10;
         EnterByLink(game, lost);

@@ -138,13 +138,16 @@ namespace SceneController
             }
 
             // A poll can reveal that the battle ended elsewhere. A win is shown only if the server
-            // marks it already finished; a timeout is handled here too.
+            // marks it already finished; a timeout is handled here too. The scene then stays in
+            // its ending phase.
             if (model.IsBattleFinish) {
                 _timeCtrl.StopCountDown ();
                 if (model.IsPlayerWin && model.IsAlreadyFinished) {
                     StartCoroutine (UpdateWinAnimationPhase ());
+                    yield break;
                 } else if (model.IsTimeOut) {
                     StartCoroutine (UpdateTimeOutPhase ());
+                    yield break;
                 }
             }
 
