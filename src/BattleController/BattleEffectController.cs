@@ -679,7 +679,7 @@ namespace BattleController
             // The alpha is forced to full here even if the fade-in loop ran no frames.
             currentColor.a = 1.0f;
             lineImg.color = currentColor;
-            addAlpha *= -1.0f;
+            addAlpha = -1.0f / time;
 
             while (animationTime < time)
             {

@@ -42,7 +42,7 @@ namespace BattleController {
 			// The delay equals the fade-in time, so the fade out starts only once the image is
 			// fully shown. For example, 0.3 gives 0.3 s in and 0.3 s out.
 			iTween.ValueTo(RecoveryImage.gameObject, iTween.Hash(
-				"from"				, RecoveryImage.color,
+				"from"				, new Color(1.0f, 1.0f, 1.0f, 1.0f),
 				"to"				, new Color(1.0f, 1.0f, 1.0f, 0.0f),
 				"time"				, colorChangeTime,
 				"delay"				, colorChangeTime,
