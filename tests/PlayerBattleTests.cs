@@ -377,4 +377,70 @@ public class PlayerBattleTests : IDisposable
         Assert.True(late.IsTimeOut());
         Assert.Equal(0f, late.RemainingTime);
     }
+
+    // ---- the sounds and the item icons of a battle, run in this process ----
+
+    [Fact]
+    public void SoundEffectsStopOnlyWhatIsAskedAndPlayAgain()
+    {
+        UnityEngine.EngineLoop.DataPath = GameSession.NewDevice();
+        var sound = GameManager.SoundManager.Instance;
+        Func<string, bool> onSource = name => sound.GetComponents<UnityEngine.AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name == name);
+        Action<int> frames = n =>
+        {
+            for (int i = 0; i < n; i++)
+            {
+                UnityEngine.EngineLoop.Step();
+            }
+        };
+
+        // Every source is busy with a one-shot: a looped effect asked now is dropped, and can be asked again.
+        for (int i = 0; i < 11; i++)
+        {
+            sound.PlayOneShotSE("se_test_shot");
+        }
+        frames(3);
+        sound.PlaySE("se_test_busy", true);
+        frames(3);
+        Assert.False(onSource("se_test_busy"));
+        frames(40);
+        Assert.False(sound.IsPlayingSE("se_test_busy"));
+        sound.PlaySE("se_test_busy", true);
+        frames(3);
+        Assert.True(onSource("se_test_busy"));
+
+        // A stop by name passes over a one-shot.
+        sound.PlayOneShotSE("se_test_shot");
+        frames(3);
+        sound.StopSE("se_test_busy");
+        Assert.False(onSource("se_test_busy"));
+
+        // Stopping one waiting effect leaves the other, and the stopped one plays when asked again.
+        sound.PlaySE("se_test_a", true);
+        sound.PlaySE("se_test_b");
+        sound.StopSE("se_test_b");
+        frames(3);
+        Assert.True(onSource("se_test_a"));
+        Assert.False(sound.IsPlayingSE("se_test_b"));
+        sound.PlaySE("se_test_b");
+        frames(3);
+        Assert.True(onSource("se_test_b"));
+        sound.StopSE();
+    }
+
+    [Fact]
+    public void ItemIconIsCachedAgainWhenItChanges()
+    {
+        string device = GameSession.NewDevice();
+        UnityEngine.EngineLoop.DataPath = device;
+        File.WriteAllBytes(Path.Combine(device, "icon.png"), new byte[] { 1, 2, 3 });
+        var www = new UnityEngine.WWW("file://" + Path.Combine(device, "icon.png"));
+        var cache = GameManager.TextureCacheManager.Instance;
+        string name = "consumption_" + Guid.NewGuid().ToString("N");
+        Assert.True(cache.AddConsumption(name, www, 100));
+        Assert.NotNull(cache.FindConsumption(name, 100));
+        Assert.Null(cache.FindConsumption(name, 200));
+        Assert.True(cache.AddConsumption(name, www, 200));
+        Assert.NotNull(cache.FindConsumption(name, 200));
+    }
 }

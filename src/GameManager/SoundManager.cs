@@ -100,8 +100,8 @@ namespace GameManager
         private bool IsFadeOut;
 
         /// <summary>
-        /// True from a PlaySE request until its clip is assigned to a source or stopped, so
-        /// IsPlayingSE reports an effect still waiting on load or delay.
+        /// True from a PlaySE request until its clip is assigned to a source, no source is free
+        /// or it is stopped, so IsPlayingSE reports an effect still waiting on load or delay.
         /// </summary>
         private Dictionary<string, bool> SeDelayingDic;
 
@@ -234,8 +234,9 @@ namespace GameManager
                 // Marking the name before the coroutine starts makes a second PlaySE for the same
                 // name return early, even before loading finishes.
                 this.SeDelayingDic[seName] = true;
-                // Only one pending name is kept; a later request overwrites it, and StopSE clears
-                // it for this name or all names.
+                // Only one pending name is kept for one-shot requests; a later request overwrites
+                // it, and StopSE clears it for this name or all names. A PlaySE request stays
+                // pending while its delaying flag is true.
                 this.NextSEName = seName;
                 this.StartCoroutine(this.DelayPlaySE(
                                         seName,
@@ -288,7 +289,7 @@ namespace GameManager
                     }
 
                 // まだ再生依頼が残ってるか確認　停止されたら依頼が消えるので、依頼が残っていないなら再生しない
-                if (this.NextSEName == null)
+                if (oneShot ? this.NextSEName == null : !this.SeDelayingDic[seName])
                     {
                         yield break;
                     }
@@ -296,8 +297,8 @@ namespace GameManager
                 // 再生していないSEソースを探してそのソースで再生する
                 foreach (AudioSource seSource in this.SeSourceList)
                     {
-                        // If all ten SE sources are busy nothing plays, and for a looped request
-                        // the delaying flag stays true.
+                        // If all ten SE sources are busy nothing plays, and the request is
+                        // dropped below.
                         if (!seSource.isPlaying)
                             {
                                 // APPconfigの内容を反映
@@ -320,6 +321,12 @@ namespace GameManager
                                 break;
                             }
                     }
+
+                // 空いているソースがなくても再生依頼は終わり
+                if (!oneShot)
+                    {
+                        this.SeDelayingDic[seName] = false;
+                    }
             }
 
         //☆==============☆
@@ -337,9 +344,9 @@ namespace GameManager
                 {
                     if (seSource.isPlaying)
                         {
-                            // A source playing only via PlayOneShot has a null clip, so this name
-                            // comparison runs before the null check below.
-                            if (stopAll || seSource.clip.name == seName)
+                            // A source playing only via PlayOneShot has a null clip and matches
+                            // only when all SE stop.
+                            if (stopAll || seSource.clip != null && seSource.clip.name == seName)
                                 {
                                     if (seSource.clip != null)
                                     {
@@ -354,6 +361,13 @@ namespace GameManager
             if (this.NextSEName == seName || stopAll)
                 {
                     this.NextSEName = null;
+                }
+            foreach (string delayingName in new List<string>(this.SeDelayingDic.Keys))
+                {
+                    if (stopAll || delayingName == seName)
+                        {
+                            this.SeDelayingDic[delayingName] = false;
+                        }
                 }
         }
 

@@ -192,19 +192,20 @@ namespace GameManager
 			{
 				return PlayerAvatarCacheDictionary[fileName];
 			}
-			if(www.texture.width == 0 || www.texture.height == 0)
+			// Each read of www.texture makes a new Texture2D, so it is read once.
+			Texture2D tex = www.texture;
+			if(tex.width == 0 || tex.height == 0)
 			{
 				Debug.Log("textureFileInfo is invalid");
-				www.texture.width = 180;
-				www.texture.height = 180;
+				tex.width = 180;
+				tex.height = 180;
 			}
 			// The avatar info is a single "name,width,height" record with no timestamp.
 			// LoadFileInfo reads it with updatedAt 0.
-			string saveInfoStr = fileName + ParamSeparator + www.texture.width + ParamSeparator + www.texture.height;
+			string saveInfoStr = fileName + ParamSeparator + tex.width + ParamSeparator + tex.height;
 			saveInfoStr = saveInfoStr.TrimEnd(ElementSeparator.ToCharArray());
-			if(SaveTextureAndInfo(fileName, PlayerAvatarInfoFileName, www, saveInfoStr))
+			if(SaveTextureAndInfo(fileName, PlayerAvatarInfoFileName, www, tex, saveInfoStr))
 			{
-				Texture2D tex = www.texture;
 				PlayerAvatarCacheDictionary.Add(fileName, tex);
 				return tex;
 			}
@@ -229,13 +230,15 @@ namespace GameManager
 		
 		public bool AddConsumption(string fileName, WWW www, long updatedAt)
 		{
-			ConsumptionCacheDictionary.Add(fileName, www.texture);
+			// A texture already in memory is replaced by the newer download.
+			Texture2D tex = www.texture;
+			ConsumptionCacheDictionary[fileName] = tex;
 			
 			if(ConsumptionFileInfoList == null)
 			{
 				ConsumptionFileInfoList = new List<TextureFileInfo>();
 			}
-			ConsumptionFileInfoList.Add(new TextureFileInfo(fileName, www.texture.width, www.texture.height, updatedAt));
+			ConsumptionFileInfoList.Add(new TextureFileInfo(fileName, tex.width, tex.height, updatedAt));
 			
 			string saveInfoStr = string.Empty;
 			foreach(TextureFileInfo fileInfo in ConsumptionFileInfoList)
@@ -248,7 +251,7 @@ namespace GameManager
 			}
 			saveInfoStr = saveInfoStr.TrimEnd(ElementSeparator.ToCharArray());
 			
-			return SaveTextureAndInfo(fileName, ConsumptionInfoFileName, www, saveInfoStr);
+			return SaveTextureAndInfo(fileName, ConsumptionInfoFileName, www, tex, saveInfoStr);
 		}
 		
 		public bool AddRaidBossTexture(string fileName, WWW www)
@@ -278,7 +281,7 @@ namespace GameManager
 			return AddLruTexture(fileName, www, FlagMaxCacheCount, FlagInfoFileName, FlagFileInfoList, FlagCacheDictionary);
 		}
 		
-		private bool SaveTextureAndInfo(string texFileName, string infoFileName, WWW www, string saveInfoStr)
+		private bool SaveTextureAndInfo(string texFileName, string infoFileName, WWW www, Texture2D tex, string saveInfoStr)
 		{
 			// save info
 			byte[] saveInfoBytes = Encoding.UTF8.GetBytes(saveInfoStr);
@@ -297,8 +300,8 @@ namespace GameManager
 			}
 			
 			PlayerAvatarFileInfo.Name = texFileName;
-			PlayerAvatarFileInfo.Width = www.texture.width;
-			PlayerAvatarFileInfo.Height = www.texture.height;
+			PlayerAvatarFileInfo.Width = tex.width;
+			PlayerAvatarFileInfo.Height = tex.height;
 			
 			return true;
 		}
