@@ -146,6 +146,82 @@ public class LaunchTests : IDisposable
     }
 
     [Fact]
+    public void VersionsDifferingInAnyNumberAreNotTheApps()
+    {
+        // The app is 1.0.0.
+        Assert.False(Utils.VersionCheck.CheckLatestVersion("0.10.0", "0.9.10"));
+    }
+
+    [Fact]
+    public void BattleSavedInAnOlderFormIsDroppedAndMyPageShows()
+    {
+        string device = Device.WithSavedUser("1016");
+        // Saved before the cipher had a fixed IV: the first block reads back as noise.
+        using var des = System.Security.Cryptography.TripleDES.Create();
+        des.Key = System.Text.Encoding.UTF8.GetBytes(Define.String.UserHashCode.MCRYPT_KEY + Utils.StringUtil.MCRYPT_KEY + API.BaseAPI.MCRYPT_KEY);
+        byte[] json = System.Text.Encoding.UTF8.GetBytes("{\"PlayerSkillUseCount\":1,\"EnemySkillUseCount\":0,\"RevengeId\":\"0\"}");
+        byte[] saved = des.CreateEncryptor().TransformFinalBlock(json, 0, json.Length);
+        UnityEngine.PlayerPrefs.SetString(typeof(Utils.BattleSaveData).FullName, Convert.ToBase64String(saved).Replace('+', '-').Replace('/', '_'));
+        UnityEngine.PlayerPrefs.Save();
+
+        using var game = new GameSession(device);
+        game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=");
+    }
+
+    // Steps the engine in this process until it gets there.
+    private static void Until(Func<bool> done, int seconds = 30)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < end, "the game never got there");
+            UnityEngine.EngineLoop.Step();
+            Thread.Sleep(2);
+        }
+    }
+
+    [Fact]
+    public void BundleThatCannotBeDownloadedIsGivenUpAndLeftToTheNextLoad()
+    {
+        UnityEngine.EngineLoop.DataPath = GameSession.NewDevice();
+        string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
+        try
+        {
+            // No server answers: the bundle, the catalog reload and the retry all fail.
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:1");
+            var resources = GameManager.ResourceManager.Instance;
+            resources.ClearLoadPool();
+            UnityEngine.PlayerPrefs.SetString(Define.DataKey.ResouceManagerData.LastCatalog, GameServer.Catalog.Text());
+            resources.Init();
+            var first = resources.LoadAssetAsync<UnityEngine.AudioClip>("Audio/SE/5013");
+            var waiting = resources.LoadAssetAsync<UnityEngine.AudioClip>("Audio/SE/5013");
+            string givenUp = null;
+            Until(() =>
+            {
+                try
+                {
+                    return first.IsDone;
+                }
+                catch (ArgumentException e)
+                {
+                    givenUp = e.Message;
+                    return true;
+                }
+            });
+            Assert.StartsWith("Retry Failed, Give up", givenUp);
+
+            // The server is back: the load that waited downloads the bundle.
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + GameServer.Server.Port);
+            Until(() => waiting.IsDone);
+            Assert.Equal("5013", waiting.GetAsset().name);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HTTP_PROXY", proxy);
+        }
+    }
+
+    [Fact]
     public void ForceUpdateOnlyOffersTheStore()
     {
         GameServer.Server.Settings.AppVersionStatus = "force_updated";

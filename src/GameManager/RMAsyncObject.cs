@@ -156,7 +156,7 @@ namespace GameManager {
 					}
 				} else if(this.IsCatarlogReDownload && !this.IsCatarlogReDownloadFinished) {
 					isDone = false;
-					if(ResourceManager.Instance.IsFinishCatalogLoad) {
+					if(ResourceManager.Instance.IsFinishCatalogLoad || ResourceManager.Instance.IsCatalogLoadFailure) {
 						isDone = HandleWWWLoadStartOrGetPool();
 						IsCatarlogReDownloadFinished = true;
 					}
@@ -172,8 +172,8 @@ namespace GameManager {
 		}
 
 		private bool MoveNextStepAfterWwwLoad() {
-			// The first error triggers one catalog reload and retry; a second error throws from
-			// IsDone.
+			// The first error triggers one catalog reload and retry (with the old catalog if the
+			// reload fails); a second error releases the download and throws from IsDone.
 			if(WWWLoader.error != null) {
 				if(!this.IsCatarlogReDownload) {
 					Debug.LogWarning("Load Error, Retry : " + this.WWWLoader.error);
@@ -183,7 +183,9 @@ namespace GameManager {
 					this.CloseWWWLoading();
 					return false;
 				}
-				throw new ArgumentException("Retry Failed, Give up : " + this.WWWLoader.error);
+				var error = this.WWWLoader.error;
+				this.CloseWWWLoading();
+				throw new ArgumentException("Retry Failed, Give up : " + error);
 			}
 			// The bundle must be read before CloseWWWLoading disposes the loader, and the name is
 			// released before pooling so waiting handlers can pick it up.

@@ -41,8 +41,18 @@ namespace Utils
                         string cryptKey = Define.String.UserHashCode.MCRYPT_KEY
                             + StringUtil.MCRYPT_KEY + API.BaseAPI.MCRYPT_KEY;
 
-                        string decodeData = StringUtil.Base64DecryptString(data, cryptKey);
-                        instance = JsonMapper.ToObject<T>(decodeData);
+                        try
+                        {
+                            string decodeData = StringUtil.Base64DecryptString(data, cryptKey);
+                            instance = JsonMapper.ToObject<T>(decodeData);
+                        }
+                        catch (Exception e)
+                        {
+                            // Data that cannot be read, such as data saved in an older form, gives a
+                            // fresh instance, as a missing key does.
+                            Debug.LogError("SavableSingleton load failed. :" + e.Message);
+                            instance = new T();
+                        }
                     }
                     else
                     {

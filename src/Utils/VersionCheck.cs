@@ -61,8 +61,9 @@ namespace Utils
         {
             string[] elements = bundleVersion.Split('.');
 
-            int large = int.Parse( elements[0] ) * 100;
-            int med   = int.Parse( elements[1] ) * 10;
+            // Each part has three digits, so 1.10.0 and 2.0.0 stay apart.
+            int large = int.Parse( elements[0] ) * 1000000;
+            int med   = int.Parse( elements[1] ) * 1000;
             int small = int.Parse( elements[2] );
 
             return large + med + small;
