@@ -21,11 +21,11 @@ public struct UniWebViewMessage{
 
 	public UniWebViewMessage(string rawMessage) {
 		this.rawMessage = rawMessage;
-		var messagePieces = rawMessage.Split (new string[]{"://"}, System.StringSplitOptions.None);
+		var messagePieces = rawMessage.Split (new string[]{"://"}, 2, System.StringSplitOptions.None);
 		if (messagePieces.Length >= 2) {
 			scheme = messagePieces[0];
 			var leftPart = string.Empty;
-			// Pieces are rejoined without the "://" between them.
+			// Only the first "://" splits, so a URL in the query keeps its own.
 			for (var i = 1; i < messagePieces.Length; ++i) {
 				leftPart += messagePieces[i];
 			}
@@ -37,7 +37,7 @@ public struct UniWebViewMessage{
 				var queryString = pathPieces[1];
 				var queryStringPieces = queryString.Split(new char[]{'&'});
 				foreach (var queryPair in queryStringPieces) {
-					var pair = queryPair.Split(new char[]{'='});
+					var pair = queryPair.Split(new char[]{'='}, 2);
 					// Pairs without '=' are skipped, and a repeated key keeps its last value.
 					if (pair.Length > 1) {
 						args[pair[0]] = WWW.UnEscapeURL(pair[1]);

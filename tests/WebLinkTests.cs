@@ -106,6 +106,12 @@ public class WebLinkTests : IDisposable
         Assert.Equal(2, Device.Requests(@"GET /my_pages\?hash_code=.* -> 200", 3) - 1);
         game.Send("link uniwebview://app_linkblank?url=http%3A%2F%2Fsite.example%2Fsp%2F");
         game.WaitFor(@"^\[openurl\] http://site\.example/sp/$");
+        // A URL written in the query as it is keeps its "://".
+        game.Send("link uniwebview://app_linkblank?url=http://site.example/help/");
+        game.WaitFor(@"^\[openurl\] http://site\.example/help/$");
+
+        // A query with an empty part, a name without value and a repeated name.
+        Assert.Equal("2", Utils.StringUtil.QueryParse("http://game.example/teams?page=1&&all&page=2")["page"]);
     }
 
     [Fact]
@@ -128,6 +134,8 @@ public class WebLinkTests : IDisposable
         GameServer.Server.Settings.MenusEnabled = false;
         using var game = new GameSession(Device.WithSavedUser("1014"));
         game.WaitForScreen(MyPage + @".*\[insets 0,0,0,0\]");
+        UniWebViewEdgeInsets unset = null;
+        Assert.True(unset == null && unset != new UniWebViewEdgeInsets(0, 0, 0, 0));
         game.Send("wait 1");
         Assert.DoesNotContain(game.Screen(), l => l.Contains("button ButtonPrefab"));
     }

@@ -101,8 +101,12 @@ namespace Utils
             //解析
             foreach(string q in paramString.Split('&'))
             {
-                var k = q.Split('=');
-                queryPr.Add(k[0], k[1]); //key, value
+                var k = q.Split(new char[]{'='}, 2);
+                // '='のないものは飛ばし、同じキーは後の値で上書き
+                if(k.Length > 1)
+                {
+                    queryPr[k[0]] = k[1]; //key, value
+                }
             }
 
             return queryPr;
