@@ -26,7 +26,6 @@ namespace GameManager {
 		/// with Unload(false), so assets already loaded from it stay alive.
 		/// </summary>
 		public void Set(string assetBundleName, AssetBundle target) {
-			this.ResetClearWaitCounter();
 			target.name = assetBundleName;
 			if (!this.PoolList.Contains(target)) {
 				this.PoolList.Add(target);
@@ -37,6 +36,7 @@ namespace GameManager {
 					PoolList.RemoveAt(0);
 				}
 			}
+			this.ResetClearWaitCounter();
 		}
 
 		public AssetBundle Get(string targetName) {

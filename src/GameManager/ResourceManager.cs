@@ -147,6 +147,7 @@ namespace GameManager {
 				if(!this.PreCatalogData.CheckChanged(fi) && Caching.IsVersionCached(BundleURL, fi.Version)) {
 					Debug.Log("no change and has cache, skiped.");
 					Caching.MarkAsUsed(BundleURL, fi.Version);
+					totalProgress += 1f;
 					continue;
 				}
 
