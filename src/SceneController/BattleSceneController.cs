@@ -441,8 +441,8 @@ namespace SceneController
         
         /// <summary>
         /// Sends the battle result. The saved battle data is deleted only after the server accepts
-        /// it. Server errors and maintenance retry straight away with no limit, and other failures
-        /// let the player retry from a dialog.
+        /// it. Server errors and maintenance resend once the player closes the maintenance dialog, and
+        /// other failures let the player retry from a dialog.
         /// </summary>
         protected void SendBattleResult()
         {
@@ -466,8 +466,8 @@ namespace SceneController
             ,() => {
                 if(battleAPI.APIErrorStatus == APIErrorStatus.InternalServerError || battleAPI.APIErrorStatus == APIErrorStatus.ServerMaintenance)
                 {
-                    // Retries at once with no delay or attempt limit while the server answers with
-                    // a server error or maintenance.
+                    // Resends once the player has closed the maintenance dialog that the request
+                    // showed for a server error or maintenance.
                     SendBattleResult();
                     return;
                 }
