@@ -183,6 +183,8 @@ public class RaidBattleTests : IDisposable
         User user = NewUser("1521");
         Server.FighterOf(user).Hp = 80;
         NewUser("1522");
+        NewUser("1523");
+        NewUser("1524");
         Raid raid = NewRaid(user);
         using var game = Fight(Device.WithSavedUser("1521"), raid);
 
@@ -193,15 +195,21 @@ public class RaidBattleTests : IDisposable
         lock (Server.Lock)
         {
             raid.Damage["1522"] = 40;
+            raid.Damage["1523"] = 30;
+            raid.Damage["1524"] = 20;
         }
-        var screen = game.WaitForScreen(@"AddedDamageText: 40");
-        Assert.Contains(screen, l => l.EndsWith("NameText: P1522"));
-        Assert.Equal(1, Device.Requests(@"GET /images/avatars/thumb_user1522\.png\?time=\d+ -> 200"));
-
+        // The attack comes while the icons of the friends the poll brought are still loading.
+        Device.Requests(@"GET /images/avatars/thumb_user1522", 1);
         // 25 atk on 20 def: 15 to the boss; 40 atk on 13 def: 34 back.
         game.Send("tap OnClickEnemyAttack");
         WaitForGauge(game, 3, "485 /  500");
-        WaitForGauge(game, 2, " 46 /  100");
+        var screen = WaitForGauge(game, 2, " 46 /  100");
+        Assert.Contains(screen, l => l.EndsWith("AddedDamageText: 40"));
+        foreach (string friend in new[] { "1522", "1523", "1524" })
+        {
+            Assert.Single(screen, l => l.EndsWith("NameText: P" + friend));
+            Assert.Equal(1, Device.Requests(@"GET /images/avatars/thumb_user" + friend + @"\.png\?time=\d+ -> 200"));
+        }
         game.WaitForScreen(@"LogTextObject: <color=#ff3333>暴走族総長</color>の攻撃！\\n  <color=#6699ff>P1521</color>は<color=yellow>34</color>のダメージを受けた！\\n" +
             @"<color=#6699ff>P1521</color>の攻撃！\\n  <color=#ff3333>暴走族総長</color>に<color=yellow>15</color>のダメージを与えた！");
 
@@ -212,7 +220,7 @@ public class RaidBattleTests : IDisposable
         screen = WaitForGauge(game, 2, " 12 /  100");
         Assert.EndsWith(" 15 /   25", Gauge(screen, 0));
         Assert.Contains(screen, l => l.Contains("P1521</color>の爆音アタック！"));
-        Assert.Equal(new[] { 42, 40 }, raid.Damage.Values);
+        Assert.Equal(new[] { 42, 40, 30, 20 }, raid.Damage.Values);
 
         game.Send("wait 1");
         game.Send("tap OnClickShowItemList");

@@ -32,9 +32,11 @@ namespace ObjectController
         /// Coroutine: downloads each friend's avatar one at a time, with a 0.25 s pause between
         /// friends. An icon is created only when its download succeeds. A failed download is logged
         /// and that friend is skipped, so the next update finds no match by name and tries again.
+        /// IsTextureDLFinish is false while it runs.
         /// </summary>
         public IEnumerator CreateFriendIcons(List<JoinedFriends> joinedFriendList)
         {
+            _isTextureDLFinish = false;
             var resourceMgr = ResourceManager.Instance;
             {
                 var cacheUrl = Define.Path.Resources.RaidBattlePrefabs + "/FriendIcon";
@@ -65,6 +67,7 @@ namespace ObjectController
                     yield return new WaitForSeconds(0.25f);
                 }
             }
+            _isTextureDLFinish = true;
         }
 
         /// <summary>
@@ -98,9 +101,8 @@ namespace ObjectController
                         diffFriends.Add(friend);
                     }
                 }
-                // A new coroutine starts only when some friend is unmatched. Calling again before
-                // it finishes can start another coroutine for the same friends, giving them
-                // duplicate icons.
+                // A new coroutine starts only when some friend is unmatched. Until it finishes,
+                // the flag above drops further updates, so no friend gets a second icon.
                 if(diffFriends.Count > 0) {
                     StartCoroutine(CreateFriendIcons(diffFriends));
                 }
