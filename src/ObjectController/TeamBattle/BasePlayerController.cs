@@ -313,7 +313,7 @@ namespace ObjectController.TeamBattle
 						// A post_id of 1 marks the leader, whose leader mark is removed once the
 						// death fade-out wait has passed.
 						if ((int)kvp.Value["post_id"] == 1) {
-							StartCoroutine(RequestDeleteLeaderEffect(isPlayerTeam));
+							StartCoroutine(RequestDeleteLeaderEffect(isPlayerTeam, bossAtkAnimSec));
 						}
 
 						// ターゲットのユーザが死んだら、ユーザの位置を取り直す
@@ -546,9 +546,9 @@ namespace ObjectController.TeamBattle
             for (int i = 0; i < CurrentOutsiderDispArray.Length; i++)
             {
 				if (CurrentOutsiderDispArray[i] == null) {
-					// Scanning stops at the first null, so a code placed after a gap is never
-					// cleared.
-					return;
+					// A slot emptied by a server kick is skipped, so a code placed after the gap
+					// is still found.
+					continue;
 				} else if (CurrentOutsiderDispArray[i].UserCode == removeUserCode) {
 					CurrentOutsiderDispArray[i] = null;
 					return;
@@ -597,11 +597,11 @@ namespace ObjectController.TeamBattle
 		/// </summary>
 		/// <returns>The delete leader effect.</returns>
 		/// <param name="isPlayerTeam">If set to <c>true</c> is player team.</param>
-		private System.Collections.IEnumerator RequestDeleteLeaderEffect(bool isPlayerTeam)
+		private System.Collections.IEnumerator RequestDeleteLeaderEffect(bool isPlayerTeam, float bossAtkAnimSec)
 		{
 			// This uses the same wait as Dead's fade-out, so the leader mark disappears just as
 			// the death animation starts.
-			yield return new WaitForSeconds(BasePlayerObjController.BeforeFadeOutTime);
+			yield return new WaitForSeconds(BasePlayerObjController.BeforeFadeOutTime + bossAtkAnimSec);
 			if (isPlayerTeam) {
 				GameCtrl.RequestDeleteFriendLeaderEffect();
 			} else {
