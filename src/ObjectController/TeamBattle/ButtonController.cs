@@ -194,8 +194,8 @@ namespace ObjectController.TeamBattle {
 			var model = DataModelManager.Instance.TeamBattlesModel;
 			// 戦闘前はボタン押下無し.
 			if (model.IsBeforeBattle()) {
-				// Before battle the coroutine keeps attack and item disabled and turns them on
-				// once the battle starts.
+				// Before battle the coroutine keeps attack, item and boost disabled and turns them
+				// on once the battle starts.
 				StartCoroutine(UpdateBeforeBattleButtonControl());
 			} 
 			// 行動済みはボタン押下無し.
@@ -242,12 +242,14 @@ namespace ObjectController.TeamBattle {
 			// ボタンを無効化
 			EnableOrDisableAttackButton(false);
 			EnableOrDisableItemButton(false);
+			EnableOrDisableBoostButton(false);
 			while (DataModelManager.Instance.TeamBattlesModel.IsBeforeBattle()) {
 				yield return null;
 			}
 			// ボタンを有効化
 			EnableOrDisableAttackButton(true);
 			EnableOrDisableItemButton(true);
+			EnableOrDisableBoostButton(DataModelManager.Instance.TeamBattlesModel.CanBoost());
 		}
 
 		/// <summary>
