@@ -125,6 +125,15 @@ public class TeamBattleTests : IDisposable
     }
 
     [Fact]
+    public void BoostWaitsForTheBattleToBegin()
+    {
+        Battle(b => { Calm(b); b.Start = GameServer.Server.Now() + 60; });
+        using var game = Join("6016");
+        game.Send("tap ButtonArray[2]");
+        game.WaitFor(@"^\[host\] ButtonArray\[2\] is not interactable", 10);
+    }
+
+    [Fact]
     public void RecoveryItemRefillsTheGauge()
     {
         Battle(Calm);
@@ -309,6 +318,37 @@ public class TeamBattleTests : IDisposable
         Thread.Sleep(2000);
         game.Send("tap ButtonArray[0]");
         game.WaitForScreen(@"LeaderHpText:\s+980 / 1000");
+    }
+
+    [Fact]
+    public void OutsiderSlotsFreedByAKickAndAPlaceTakenAreFilled()
+    {
+        // Four outsiders came before the user, who still shows first; the five slots are full.
+        Battle(b =>
+        {
+            b.MaxInsiders = 2;
+            b.OsPollMs = 500;
+            for (int i = 1; i <= 4; i++) b.OsAtks.Add(GameServer.TeamBattle.Member("610" + i, "外野" + i, 2, GameServer.TeamBattle.EntryX, 9));
+        });
+        using var game = Join("6017");
+        game.WaitForScreen(@"NameText: 外野4");
+        const string Update = @"POST /api/gve_battles/update.json";
+        // The first is kicked: seen leaving, then gone from the list; its slot empties.
+        GameServer.TeamMember kicked = Battle(b => b.OsAtks[0]);
+        Battle(b => kicked.IsEsc = 1);
+        Device.Requests(Update, Device.Requests(Update) + 2);
+        Battle(b => b.OsAtks.Remove(kicked));
+        Assert.True(SpinWait.SpinUntil(() => !game.Screen().Any(l => l.EndsWith("NameText: 外野1")), 10000));
+        // The second takes a place, and two more wait: they show in the two slots left free.
+        Battle(b =>
+        {
+            GameServer.TeamMember second = b.OsAtks[0];
+            b.OsAtks.RemoveAt(0);
+            b.MaxInsiders = 3;
+            b.Atks[second.Code] = second;
+            for (int i = 5; i <= 6; i++) b.OsAtks.Add(GameServer.TeamBattle.Member("610" + i, "外野" + i, 2, GameServer.TeamBattle.EntryX, 9));
+        });
+        game.WaitForScreen(@"NameText: 外野6", 20);
     }
 
     // update.json's end codes: -1 (no longer in the battle) goes to My Page, 3 (time out) to the result page.
