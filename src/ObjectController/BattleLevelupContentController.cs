@@ -36,7 +36,7 @@ namespace ObjectController {
 			GetGoldText.text = goldStr;
 			GetExpText.text = expStr;
 			RemainingExpText.text = remainingExpStr;
-			GetStatusPointsText.text = string.Format("振り分けPtを<color=#ff9933>{0}</color>手に入れた！", "+2");
+			GetStatusPointsText.text = string.Format("振り分けPtを<color=#ff9933>{0}</color>手に入れた！", "+" + getstatusPoints);
 		}
 		
 		/// <summary>
