@@ -35,9 +35,9 @@ namespace ObjectController.TeamBattle {
 			ctrlList.AddRange(EnemyCtrl.CreateBasePlayerObjCtrlList());
 			ctrlList.Sort ((a, b) => {
 				// Codes ending in "_f" go to the front of the list, which is drawn first, behind
-				// everyone, unless that object is the target.
+				// everyone, unless that object is the target; two of them count as level.
 				if (a.UserCode.EndsWith ("_f") && a != targetObjCtrl) {
-					return -1;
+					return (b.UserCode.EndsWith ("_f") && b != targetObjCtrl) ? 0 : -1;
 				}
 				if (b.UserCode.EndsWith ("_f") && b != targetObjCtrl) {
 					return 1;
@@ -54,14 +54,18 @@ namespace ObjectController.TeamBattle {
 				} else if ((int)a.LocalPosition.x < (int)b.LocalPosition.x) {
 					return 1;
 				}
-				// These ties return 1 without the matching -1 when a and b swap, so the order of
-				// tied objects also depends on how List.Sort compares them.
-				if (a == playerObjCtrl) {
+				// Each tie rule returns 1 one way and -1 the other, so tied objects sort the same
+				// whichever way List.Sort compares them.
+				if (a == playerObjCtrl && b != playerObjCtrl) {
 					//プレイヤーは背景アーマーよりもy座標は小さいがキャラの座標の兄弟順的には前にならなければいけない
 					return 1;
-				} else if (a == targetObjCtrl && b != playerObjCtrl) {
+				} else if (b == playerObjCtrl && a != playerObjCtrl) {
+					return -1;
+				} else if (a == targetObjCtrl && b != targetObjCtrl) {
 					//ターゲットはXとYが同じ物以外よりは前に来てくれないといけないがプレイヤーには負ける
 					return 1;
+				} else if (b == targetObjCtrl && a != targetObjCtrl) {
+					return -1;
 				}
 				return 0;
 			});
