@@ -185,8 +185,9 @@ namespace ObjectController.TeamBattle
 		public IEnumerator PlayDamageTextEffect(RectTransform rTransform, int damage, float delay)
 		{
 			yield return new WaitForSeconds(delay);
-			// The position is read after the delay, so a target destroyed during the wait throws
-			// here; PlayDamageEffect checks for this, this method does not.
+			// The position is read after the delay, so a target destroyed during the wait shows
+			// no number, as in PlayDamageEffect.
+			if (rTransform == null) { yield break; }
 			StartCoroutine(PlayNumberTextEffect(rTransform.position, damage, new Color(1,0,0)));
 		}
 		
@@ -382,10 +383,9 @@ namespace ObjectController.TeamBattle
 				// 次のオブジェクトを生成するまで、待機
 				while(spanTime < objCreateSpan)
 				{
-					// Each pass waits objCreateSpan seconds but adds only one frame's deltaTime to
-					// spanTime, so the inner loop repeats until the summed frame times reach the
-					// span. Real time per spawn is therefore much longer than objCreateSpan.
-					yield return new WaitForSeconds(objCreateSpan);
+					// Each pass waits one frame and adds its deltaTime to spanTime, so the inner
+					// loop repeats until the summed frame times reach the span.
+					yield return null;
 					spanTime += Time.deltaTime;
 				}
 				elapsedTime += spanTime;
