@@ -83,19 +83,19 @@ namespace ObjectController {
 			float deltaTime;
 			
 			deltaTime = 0.0f;
-			// Alpha ramps from 0 to 1 over 0.05 s at deltaTime * 20. For example, 0.025 s gives
-			// 0.5.
-			while(deltaTime < 0.05f) {
-				color.a = deltaTime * 20;
+			// Alpha ramps from 0 to 1 over half the time. For example, with a time of 0.1 s,
+			// 0.025 s gives 0.5.
+			while(deltaTime < time * 0.5f) {
+				color.a = deltaTime * 2 / time;
 				PlayerCriticalImage[0].color = color;
 				yield return null;
 				deltaTime += Time.deltaTime;
 			}
 
 			deltaTime = 0.0f;
-			// This is the mirror ramp from 1 down to 0, also over 0.05 s.
-			while(deltaTime < 0.05f) {
-				color.a = 1.0f - deltaTime * 20;
+			// This is the mirror ramp from 1 down to 0, over the other half.
+			while(deltaTime < time * 0.5f) {
+				color.a = 1.0f - deltaTime * 2 / time;
 				PlayerCriticalImage[0].color = color;
 				yield return null;
 				deltaTime += Time.deltaTime;
