@@ -131,6 +131,11 @@ public class TeamBattleTests : IDisposable
         using var game = Join("6016");
         game.Send("tap ButtonArray[2]");
         game.WaitFor(@"^\[host\] ButtonArray\[2\] is not interactable", 10);
+        // The polls before the battle begins keep it off.
+        const string Update = @"POST /api/gve_battles/update.json";
+        Device.Requests(Update, Device.Requests(Update) + 2);
+        game.Send("tap ButtonArray[2]");
+        game.WaitFor(@"^\[host\] ButtonArray\[2\] is not interactable", 10);
     }
 
     [Fact]

@@ -588,8 +588,8 @@ namespace SceneController
             UICtrl.RequestUpdateActionGauge();
             UICtrl.RequestUpdateVitalityGauge();
 
-            // アクションポイントが少ない場合は、攻撃ボタンなどを無効化にする
-            if( teamBattlesModel.IsActEmptiy() )
+            // アクションポイントが少ない場合と戦闘前は、攻撃ボタンなどを無効化にする
+            if( teamBattlesModel.IsActEmptiy() || teamBattlesModel.IsBeforeBattle() )
             {
                 UICtrl.RequestDisableAttackButton();
                 UICtrl.RequestDisableBoostButton();
