@@ -189,6 +189,18 @@ public static class Device
         return Requests(pattern);
     }
 
+    // Steps the game running in this process until it gets there.
+    public static void Until(Func<bool> done, int seconds = 30)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < end, "the game never got there");
+            UnityEngine.EngineLoop.Step();
+            Thread.Sleep(2);
+        }
+    }
+
     public static int Requests(string pattern)
     {
         lock (GameServer.Server.Log)

@@ -168,18 +168,6 @@ public class LaunchTests : IDisposable
         game.WaitForScreen(@"webview shown http://game\.example/my_pages\?hash_code=");
     }
 
-    // Steps the engine in this process until it gets there.
-    private static void Until(Func<bool> done, int seconds = 30)
-    {
-        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "the game never got there");
-            UnityEngine.EngineLoop.Step();
-            Thread.Sleep(2);
-        }
-    }
-
     [Fact]
     public void BundleThatCannotBeDownloadedIsGivenUpAndLeftToTheNextLoad()
     {
@@ -196,7 +184,7 @@ public class LaunchTests : IDisposable
             var first = resources.LoadAssetAsync<UnityEngine.AudioClip>("Audio/SE/5013");
             var waiting = resources.LoadAssetAsync<UnityEngine.AudioClip>("Audio/SE/5013");
             string givenUp = null;
-            Until(() =>
+            Device.Until(() =>
             {
                 try
                 {
@@ -212,7 +200,7 @@ public class LaunchTests : IDisposable
 
             // The server is back: the load that waited downloads the bundle.
             Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + GameServer.Server.Port);
-            Until(() => waiting.IsDone);
+            Device.Until(() => waiting.IsDone);
             Assert.Equal("5013", waiting.GetAsset().name);
         }
         finally

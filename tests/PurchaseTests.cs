@@ -167,18 +167,6 @@ public class PurchaseTests : IDisposable
         Assert.Equal(0, Device.Requests(@"data_signature"));
     }
 
-    // Steps the game running in this process until it gets there.
-    private static void Until(Func<bool> done, int seconds = 30)
-    {
-        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "the game never got there");
-            UnityEngine.EngineLoop.Step();
-            Thread.Sleep(2);
-        }
-    }
-
     // Behind the store's purchase check: this test's own call makes the store stand-in pay, so the game
     // runs in this process (the one such run of the test run), driven as the host drives it.
     [Fact]
@@ -188,17 +176,17 @@ public class PurchaseTests : IDisposable
         Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + GameServer.Server.Port);
         UnityEngine.SceneManagement.SceneManager.LoadScene("LoadScene");
         UniWebView webView = null;
-        Until(() => (webView = UnityEngine.Object.FindObjectOfType<UniWebView>()) != null && webView.IsShown && webView.url.Contains("/my_pages"));
+        Device.Until(() => (webView = UnityEngine.Object.FindObjectOfType<UniWebView>()) != null && webView.IsShown && webView.url.Contains("/my_pages"));
         webView.TapLink("uniwebview://open_store");
         // reward_status and ad_status are on, ca_status off: only the first reward button shows.
-        Until(() => UnityEngine.Object.FindObjectsOfType<WebController.PurchaseButtonController>().Length == 3
+        Device.Until(() => UnityEngine.Object.FindObjectsOfType<WebController.PurchaseButtonController>().Length == 3
             && UnityEngine.Object.FindObjectsOfType<WebController.RewardButtonController>().Length > 0);
         Assert.False(webView.IsShown);
         Assert.Equal(new[] { "BtnCtrlArray[0]" }, UnityEngine.Object.FindObjectsOfType<WebController.RewardButtonController>().Select(b => b.name));
 
         GoogleIAB.PayNextPurchaseForTest();
         UnityEngine.Object.FindObjectOfType<WebController.PurchaseButtonListController>().OnClickBye(1);
-        Until(() => User("7007").Points == 550 && !Billing.IABAndroidBilling.Instance.IsProcessed);
+        Device.Until(() => User("7007").Points == 550 && !Billing.IABAndroidBilling.Instance.IsProcessed);
         Assert.StartsWith("charged GPA.STANDIN-", User("7007").ChargeUuids.Values.Single());
         Assert.Equal(1, Device.Requests(@"POST /api/mng_charge_points/data_signature.json -> 200"));
         Assert.False(new Model.BuyIntentModel().HasData());
@@ -206,7 +194,7 @@ public class PurchaseTests : IDisposable
         // The same product again (so the first was consumed); the app is gone before its purchase data is sent.
         GoogleIAB.PayNextPurchaseForTest();
         UnityEngine.Object.FindObjectOfType<WebController.PurchaseButtonListController>().OnClickBye(1);
-        Until(() => UnityEngine.PlayerPrefs.GetString(Define.DataKey.BuyIntent.IAB_Purchase_Data, "") != "");
+        Device.Until(() => UnityEngine.PlayerPrefs.GetString(Define.DataKey.BuyIntent.IAB_Purchase_Data, "") != "");
 
         using var game = new GameSession(device);
         game.WaitForScreen(@"MessageText: 過去に購入した、未発行のマネーを発行したぜ！");
