@@ -110,14 +110,13 @@ namespace ObjectController.TeamBattle
                 }
                 else
                 {
-                    var www = APIManager.Instance.CommonAPI.DownloadTexture(uri, (ww) =>
+                    yield return APIManager.Instance.CommonAPI.DownloadTexture(uri, (ww) =>
                     {
                         TextureCacheManager.Instance.AddConsumption(hashedFileName, ww, (long)possession.item_updated_at);
                         SetIconSprite(possession.mst_item_id, SpriteTool.CreateSprite(ww.texture));
                     }, () => {
                         Debug.Log("dl failur");
                     });
-                    yield return www;
                 }
             }
         }
