@@ -110,10 +110,10 @@ namespace ObjectController.TeamBattle
                 }
                 else
                 {
-                    yield return APIManager.Instance.CommonAPI.DownloadTexture(uri, (ww) =>
+                    yield return APIManager.Instance.CommonAPI.DownloadTexture(uri, (www) =>
                     {
-                        TextureCacheManager.Instance.AddConsumption(hashedFileName, ww, (long)possession.item_updated_at);
-                        SetIconSprite(possession.mst_item_id, SpriteTool.CreateSprite(ww.texture));
+                        TextureCacheManager.Instance.AddConsumption(hashedFileName, www, (long)possession.item_updated_at);
+                        SetIconSprite(possession.mst_item_id, SpriteTool.CreateSprite(www.texture));
                     }, () => {
                         Debug.Log("dl failur");
                     });
