@@ -67,8 +67,7 @@ namespace ObjectController.TeamBattle
 		{
 			// The returned flag picks the sprite: true shows the "hide" image, false the "show"
 			// image.
-			bool flag = this.UICtrl.RequestkStatusShowOrHide();
-			if (flag)
+			if (this.UICtrl.RequestkStatusShowOrHide())
 			{
 				this.StatusDispButton.GetComponent<Image>().sprite = ResourceManager.Instance.LoadAsset<Sprite>("btn_gvg_status_hide");
 			}
