@@ -218,8 +218,7 @@ namespace ObjectController.TeamBattle
 			yield return StartCoroutine(CreateNumberTextEffect(1));
 			
 			// 生成したものを使う
-			var count = NumberTextEffectList.Count - 1;
-			NumberTextEffectList[count].Play(pos, damage, color);
+			NumberTextEffectList[NumberTextEffectList.Count - 1].Play(pos, damage, color);
 		}
 		
 		#endregion
