@@ -102,7 +102,7 @@ namespace ObjectController.TeamBattle
 			this.PlayReadyMoveAnimation();
 			bool isBoost = DataModelManager.Instance.TeamBattlesModel.IsBoost;
 			// The half-second wind-up plays before the sound and the move.
-			yield return new WaitForSeconds(0.5f);
+			yield return new WaitForSeconds(BEFORE_MOVE_TIME);
 			SoundManager.Instance.PlaySE("se_boost", false, 0.0f);
 			
 			Vector3 basePos = this.AvatarImage.rectTransform.localPosition;
@@ -116,12 +116,12 @@ namespace ObjectController.TeamBattle
 				}
 			}
 			float time = 0.0f;
-			while (time < 0.5f)
+			while (time < ON_MOVE_TIME)
 			{
 				yield return null;
 				// Moves in steps scaled by frame time over 0.5 s; the next line snaps to the exact
 				// end point to remove the leftover error.
-				this.BaseRectTransform.localPosition += move * Time.deltaTime / 0.5f;
+				this.BaseRectTransform.localPosition += move * Time.deltaTime / ON_MOVE_TIME;
 				time += Time.deltaTime;
 			}
 			this.BaseRectTransform.localPosition = pos;
