@@ -32,7 +32,7 @@ namespace ObjectController.TeamBattle {
 			var ctrl = transform.parent.GetComponent<EnemyController>();
 			// The wait lets the boss attack animation, if any, finish before the death sequence
 			// starts; with the default of 0 it is 1.5 seconds.
-			yield return new WaitForSeconds(1.5f + bossAtkAnimSec);
+			yield return new WaitForSeconds(BeforeFadeOutTime + bossAtkAnimSec);
 			ctrl.RequestPlayBattleFlashAnimation ();
 			MyAnimator.Play ("BossDead");
 			GameManager.SoundManager.Instance.PlaySE("se_boss_dead");

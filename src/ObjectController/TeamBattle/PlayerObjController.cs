@@ -145,7 +145,7 @@ namespace ObjectController.TeamBattle
 			// attack time roughly matches it.
 			StartCoroutine(base.Dead(bossAtkAnimSec));
 			this.transform.parent.GetComponent<PlayerController>().RequestDeadAct();
-			yield return new WaitForSeconds(1.5f + bossAtkAnimSec);
+			yield return new WaitForSeconds(BeforeFadeOutTime + bossAtkAnimSec);
 			this.TopMarkerImage.gameObject.SetActive(false);
 			yield return null;
 		}
