@@ -287,7 +287,7 @@ catch
 			// すでにソート済みであった場合は配列を初期化しない
 			if (CurrentOutsiderDispArray == null)
 			{
-				CurrentOutsiderDispArray = new BasePlayerObjController[5];
+				CurrentOutsiderDispArray = new BasePlayerObjController[MAX_OUTSIDER_COUNT];
 			}
 			// At most 5 outsiders are on display. Each empty slot takes the first listed member
 			// that has no slot yet (OutsiderArrayIndex < 0).

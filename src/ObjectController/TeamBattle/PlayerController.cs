@@ -264,7 +264,7 @@ namespace ObjectController.TeamBattle
 			if (this.CurrentOutsiderDispArray == null)
 			{
 				// On first layout with the user as an outsider, the user always takes slot 0.
-				this.CurrentOutsiderDispArray = new BasePlayerObjController[5];
+				this.CurrentOutsiderDispArray = new BasePlayerObjController[MAX_OUTSIDER_COUNT];
 
 				TeamBattlesModel teamBattlesModel = GameManager.DataModelManager.Instance.TeamBattlesModel;
 				if (teamBattlesModel.IsOutsider())
