@@ -28,7 +28,7 @@ namespace ObjectController {
 		protected GameObject Content;
 		
 		// アイテムIDとそのコントローラ
-		// BattleSceneController_41で、見栄え部分を担うBattleItemListControllerはキャラのコンスーマブルしか管理してないので
+		// BattleSceneControllerで、見栄え部分を担うBattleItemListControllerはキャラのコンスーマブルしか管理してないので
 		// それはこれでOK
 		// プロフィールシーンで、フレンド調査のコンスーマブルを管理するためのやつ
 		protected Dictionary<int, ItemObjController> ItemList;
