@@ -75,8 +75,8 @@ namespace ObjectController.TeamBattle {
 			//スタートポジションに戻す.
 			RequestTweenMoveToWithComplete (gameObject, defaultPos, moveTime, iTween.EaseType.easeOutCubic, "ForceMoveInitialPosition");
 			yield return new WaitForSeconds (moveTime);
-			// The negative x scale mirrors the avatar after the charge, where line 66 had set it
-			// to face forward.
+			// The negative x scale mirrors the avatar after the charge, where the scale set before
+			// the return trip had it face forward.
 			AvatarRectTransform.localScale = new Vector3 (-1f, 1f, 1f);
 			AvatarImage.rectTransform.Rotate (new Vector3(0f, 0f, -20f));
 			AvatarRectTransform.localPosition -= addAvatarPos;
