@@ -951,7 +951,7 @@ namespace Model
 			// The defender view is mirrored on x, except column 23, which maps to itself. For
 			// example, x 10 becomes 35.
 			if (_isAttacker != 1 && gridPosX != 23) {
-				gridPosX = 45 - gridPosX;
+				gridPosX = TeamBattlesModel.MAX_GRID_X - gridPosX;
 			}
 			// Pixel center is grid times 20 plus 10. For example, x 35 gives 710.
 			pos.x = gridPosX * TeamBattlesModel.GRID_SIZE + TeamBattlesModel.GRID_SIZE/2;
