@@ -901,11 +901,11 @@ namespace Model
 			if (CurrentDefOutsiders == null) {
 				return 0;
 			}
-			int count_2 = CurrentDefOutsiders.Count;
+			int defCount = CurrentDefOutsiders.Count;
 			if(NewArrivalDefOutsiders == null) {
-				return count_2;
+				return defCount;
 			}
-			return count_2 + NewArrivalDefOutsiders.Count;
+			return defCount + NewArrivalDefOutsiders.Count;
 		}
 		
 		public int GetEnemyOutsiderCount()
@@ -923,11 +923,11 @@ namespace Model
 			if (CurrentAtkOutsiders == null) {
 				return 0;
 			}
-			int count_2 = CurrentAtkOutsiders.Count;
+			int atkCount = CurrentAtkOutsiders.Count;
 			if(NewArrivalAtkOutsiders == null) {
-				return count_2;
+				return atkCount;
 			}
-			return count_2 + NewArrivalAtkOutsiders.Count;
+			return atkCount + NewArrivalAtkOutsiders.Count;
 		}
 		
 		public Vector3 CalcTargetPosition()
