@@ -1420,11 +1420,11 @@ namespace Model
 		
 		public bool IsActEmptiy()
 		{
-			string targetUserCode = 
+			string selfUserCode = 
 				GameManager.DataModelManager.Instance.UserDataModel.UserCode;
-			JsonData self = FindCurrentUserData(targetUserCode);
+			JsonData self = FindCurrentUserData(selfUserCode);
 			if (self == null) {
-				self = FindOutsideUserData(targetUserCode);
+				self = FindOutsideUserData(selfUserCode);
 				if (self == null) {
 					return true;
 				}
@@ -1435,11 +1435,11 @@ namespace Model
 		
 		public bool CanBoost()
 		{
-			string targetUserCode = 
+			string selfUserCode = 
 				GameManager.DataModelManager.Instance.UserDataModel.UserCode;
-			JsonData self = FindCurrentUserData(targetUserCode);
+			JsonData self = FindCurrentUserData(selfUserCode);
 			if (self == null) {
-				self = FindOutsideUserData(targetUserCode);
+				self = FindOutsideUserData(selfUserCode);
 				if (self == null) {
 					return false;
 				}
