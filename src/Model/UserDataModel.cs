@@ -64,16 +64,16 @@ namespace Model
 
         private void LoadData()
         {
-            string @string = PlayerPrefs.GetString(Define.DataKey.UserData.UserCodeKey, UserDataModel.NoUserCode);
-            string string2 = PlayerPrefs.GetString(Define.DataKey.UserData.PassWdKey, string.Empty);
-            if (@string == UserDataModel.NoUserCode || string2 == string.Empty)
+            string encryptedUserCode = PlayerPrefs.GetString(Define.DataKey.UserData.UserCodeKey, UserDataModel.NoUserCode);
+            string encryptedPassWd = PlayerPrefs.GetString(Define.DataKey.UserData.PassWdKey, string.Empty);
+            if (encryptedUserCode == UserDataModel.NoUserCode || encryptedPassWd == string.Empty)
             {
                 this._userCode = UserDataModel.NoUserCode;
                 this._passWd = string.Empty;
                 return;
             }
-            this._userCode = Utils.StringUtil.Base64DecryptString(@string, Define.String.UserHashCode.MCRYPT_KEY + Utils.StringUtil.MCRYPT_KEY + API.BaseAPI.MCRYPT_KEY);
-            this._passWd = Utils.StringUtil.Base64DecryptString(string2, Define.String.UserHashCode.MCRYPT_KEY + Utils.StringUtil.MCRYPT_KEY + API.BaseAPI.MCRYPT_KEY);
+            this._userCode = Utils.StringUtil.Base64DecryptString(encryptedUserCode, Define.String.UserHashCode.MCRYPT_KEY + Utils.StringUtil.MCRYPT_KEY + API.BaseAPI.MCRYPT_KEY);
+            this._passWd = Utils.StringUtil.Base64DecryptString(encryptedPassWd, Define.String.UserHashCode.MCRYPT_KEY + Utils.StringUtil.MCRYPT_KEY + API.BaseAPI.MCRYPT_KEY);
         }
 
         public void DecryptAndSetUserAuthInfo(string hashCode)
