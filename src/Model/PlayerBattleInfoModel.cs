@@ -175,8 +175,7 @@ namespace Model
         {
             try
             {
-                bool res = LoadData();
-                if (res == false)
+                if (LoadData() == false)
                 {
                     return false;
                 }

@@ -96,8 +96,7 @@ namespace Model
         {
             string separator = Define.String.ExternalInfoCode.Separator;
             string s = userCode + separator + passWord + separator + deviceHash;
-            string result = Utils.StringUtil.Base64EncryptString(s, Define.String.ExternalInfoCode.MCRYPT_KEY + UserDataModel.MCRYPT_KEY + SceneController.LoadSceneController.MCRYPT_KEY);
-            return result;
+            return Utils.StringUtil.Base64EncryptString(s, Define.String.ExternalInfoCode.MCRYPT_KEY + UserDataModel.MCRYPT_KEY + SceneController.LoadSceneController.MCRYPT_KEY);
         }
 
         public string CreateNextPageUrl()
