@@ -901,11 +901,11 @@ namespace Model
 			if (CurrentDefOutsiders == null) {
 				return 0;
 			}
-			int count_2 = CurrentDefOutsiders.Count;
+			int defCount = CurrentDefOutsiders.Count;
 			if(NewArrivalDefOutsiders == null) {
-				return count_2;
+				return defCount;
 			}
-			return count_2 + NewArrivalDefOutsiders.Count;
+			return defCount + NewArrivalDefOutsiders.Count;
 		}
 		
 		public int GetEnemyOutsiderCount()
@@ -923,11 +923,11 @@ namespace Model
 			if (CurrentAtkOutsiders == null) {
 				return 0;
 			}
-			int count_2 = CurrentAtkOutsiders.Count;
+			int atkCount = CurrentAtkOutsiders.Count;
 			if(NewArrivalAtkOutsiders == null) {
-				return count_2;
+				return atkCount;
 			}
-			return count_2 + NewArrivalAtkOutsiders.Count;
+			return atkCount + NewArrivalAtkOutsiders.Count;
 		}
 		
 		public Vector3 CalcTargetPosition()
@@ -951,7 +951,7 @@ namespace Model
 			// The defender view is mirrored on x, except column 23, which maps to itself. For
 			// example, x 10 becomes 35.
 			if (_isAttacker != 1 && gridPosX != 23) {
-				gridPosX = 45 - gridPosX;
+				gridPosX = TeamBattlesModel.MAX_GRID_X - gridPosX;
 			}
 			// Pixel center is grid times 20 plus 10. For example, x 35 gives 710.
 			pos.x = gridPosX * TeamBattlesModel.GRID_SIZE + TeamBattlesModel.GRID_SIZE/2;
@@ -1420,11 +1420,11 @@ namespace Model
 		
 		public bool IsActEmptiy()
 		{
-			string targetUserCode = 
+			string selfUserCode = 
 				GameManager.DataModelManager.Instance.UserDataModel.UserCode;
-			JsonData self = FindCurrentUserData(targetUserCode);
+			JsonData self = FindCurrentUserData(selfUserCode);
 			if (self == null) {
-				self = FindOutsideUserData(targetUserCode);
+				self = FindOutsideUserData(selfUserCode);
 				if (self == null) {
 					return true;
 				}
@@ -1435,11 +1435,11 @@ namespace Model
 		
 		public bool CanBoost()
 		{
-			string targetUserCode = 
+			string selfUserCode = 
 				GameManager.DataModelManager.Instance.UserDataModel.UserCode;
-			JsonData self = FindCurrentUserData(targetUserCode);
+			JsonData self = FindCurrentUserData(selfUserCode);
 			if (self == null) {
-				self = FindOutsideUserData(targetUserCode);
+				self = FindOutsideUserData(selfUserCode);
 				if (self == null) {
 					return false;
 				}
