@@ -334,9 +334,7 @@ namespace SceneController {
 			PlayerBattleInfoModel playerBattleInfoModel = DataModelManager.Instance.PlayerBattleInfoModel;
 			// Restoring uses the server time and the elapsed time from login, so a save that is no
 			// longer valid returns false.
-			bool result = playerBattleInfoModel.RestoreBattleInfoFromSaveData(loginModel.ServerTime, loginModel.PassingTime);
-
-			if ( result ) {
+			if ( playerBattleInfoModel.RestoreBattleInfoFromSaveData(loginModel.ServerTime, loginModel.PassingTime) ) {
 				// バトルモードに遷移
 				SceneLoder.Instance.LoadScene("BattleScene");
 				return true;
@@ -379,8 +377,7 @@ namespace SceneController {
 					// The local raid id is deleted before leaving, so the expired raid is not
 					// resumed at the next login.
 					raidBattlesModel.DeleteHstRaidBattleId();
-					string pageUrl = BaseAPI.CreateRaidResultPageUrl(hstRaidBattleId);
-					WebviewManager.Instance.NextPageURL = pageUrl;
+					WebviewManager.Instance.NextPageURL = BaseAPI.CreateRaidResultPageUrl(hstRaidBattleId);
 					SceneLoder.Instance.LoadScene("WebScene");
 					return;
 				}

@@ -78,8 +78,7 @@ namespace SceneController
 
         private void Start()
         {
-            WebviewManager webManager = WebviewManager.Instance;
-            webManager.HideWebview();
+            WebviewManager.Instance.HideWebview();
             Debug.Log("ErrScene: HideWebView");            
             // Marks the scene load as finished straight away, because this screen has nothing more
             // to load.

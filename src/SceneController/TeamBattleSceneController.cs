@@ -85,8 +85,7 @@ namespace SceneController
         public RectTransform RequestFindTargetRectTransform()
         {
             string targetUserCode = GameManager.DataModelManager.Instance.TeamBattlesModel.TargetUserCode;
-            RectTransform rTransform = GameCtrl.RequestFindRectTransform(targetUserCode);
-            return rTransform;
+            return GameCtrl.RequestFindRectTransform(targetUserCode);
         }
 
         /// <summary>

@@ -57,8 +57,7 @@ namespace SceneController
             // already carries it.
             UniWebView.SetUserAgent(BaseAPI.CreateUserAgent());
 
-            GameManager.WebviewManager webViewManager = GameManager.WebviewManager.Instance;
-            webViewManager.ShowWebview(true);
+            GameManager.WebviewManager.Instance.ShowWebview(true);
 
             // フッターメニュー
             CreateFooterMenu();
