@@ -370,7 +370,7 @@ namespace SceneController {
 		/// </summary>
 		/// <param name="usedConsumptionInfo">回復送信用データ</param>
 		protected virtual void SendRecovery(SendData.ConsumptionPossessionsUse usedConsumptionInfo) {
-			// This marks a request as in flight. Nothing in these files clears it again.
+			// This marks a request as in flight. Only the raid scene clears it again.
 			OnConnection = true;
 			APIManager.Instance.BattleAPI.APIUserConsumpsionPossessionsUse(
 				usedConsumptionInfo,

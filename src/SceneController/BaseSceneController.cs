@@ -38,7 +38,7 @@ namespace SceneController {
 		/// </summary>
 		protected static bool IsBeforeRegister = false;
 		/// <summary>
-		/// This flag is static and is never reset in these files. Once it is set,
+		/// The flag set here is static and only RegistScene clears it. Until then,
 		/// PreLoadAssetBundleAndLogin returns at once in every later scene of this run.
 		/// </summary>
 		protected static void LoadTopPage() {
