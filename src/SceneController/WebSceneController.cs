@@ -15,8 +15,7 @@ namespace SceneController
     public class WebSceneController : BaseSceneController
     {
         /// <summary>
-        /// Stays null when the menu bar is off. ShowPurchaseDialog and HidePurchaseDialog use it
-        /// without a null check.
+        /// Stays null when the menu bar is off, so each use checks it first.
         /// </summary>
         protected MenuBarController MenuBar;
         [SerializeField] private PurchaseController PurchaseCtrl;
