@@ -76,32 +76,32 @@ namespace API
             long apiStartMs = Utils.TimeUtil.CurrentTimeMillis();
             StartCoroutine(PostMessage(path, json, (www) =>
             {
-                var aPPInfoModel = new Model.UserLoginModel();
+                var userLoginModel = new Model.UserLoginModel();
 
                 try
                 {
-                    aPPInfoModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
-                    aPPInfoModel.AuthInfo = JsonMapper.ToObject<ResponceData.AuthInfo>(www.text);
-                    aPPInfoModel.AppVersionStatus = JsonMapper.ToObject(www.text)["app_version_status"].ToString();
-                    aPPInfoModel.SaveUserAuthInfoAtPlayerPrefs();
-                    if (aPPInfoModel.HasAppUpdate())
+                    userLoginModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
+                    userLoginModel.AuthInfo = JsonMapper.ToObject<ResponceData.AuthInfo>(www.text);
+                    userLoginModel.AppVersionStatus = JsonMapper.ToObject(www.text)["app_version_status"].ToString();
+                    userLoginModel.SaveUserAuthInfoAtPlayerPrefs();
+                    if (userLoginModel.HasAppUpdate())
                     {
-                        ShowAppUpdateDialog(successAct, aPPInfoModel, apiStartMs);
+                        ShowAppUpdateDialog(successAct, userLoginModel, apiStartMs);
                         return;
                     }
 
                     //startMs からの経過ミリ秒をセット
-                    aPPInfoModel.PassingTime = Utils.TimeUtil.CurrentTimeMillis() - apiStartMs;
+                    userLoginModel.PassingTime = Utils.TimeUtil.CurrentTimeMillis() - apiStartMs;
 
-                    aPPInfoModel.IsParseFailure = false;
+                    userLoginModel.IsParseFailure = false;
                 }
                 catch(Exception e)
                 {
                     Debug.LogError("APIUserLogin JSON parse failure: " + e.Message);
-                    aPPInfoModel.IsParseFailure = true;
+                    userLoginModel.IsParseFailure = true;
                 }
 
-                successAct(aPPInfoModel);
+                successAct(userLoginModel);
             },
                 (www) => {
                     failureAct();
