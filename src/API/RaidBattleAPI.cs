@@ -37,8 +37,7 @@ namespace API
 						RaidBattlesModel raidBattlesModel = new RaidBattlesModel();
 						try
 						{
-							ResponceData.CommonInfo commonInfoData = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
-							raidBattlesModel.CommonInfo = commonInfoData;
+							raidBattlesModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
 							JsonData jsonData = JsonMapper.ToObject(www.text);
 							raidBattlesModel.RequestSuccess = (int)jsonData["init_escaped_success"];
 							raidBattlesModel.IsParseFailure = false;
@@ -234,8 +233,7 @@ namespace API
 
 						try
 						{
-							ResponceData.CommonInfo commonInfoData = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
-							raidBattlesModel.CommonInfo = commonInfoData;
+							raidBattlesModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
 							JsonData jsonData = JsonMapper.ToObject(www.text);
 							raidBattlesModel.RequestSuccess = (int)jsonData["escaped_success"];
 							raidBattlesModel.IsParseFailure = false;
@@ -296,8 +294,7 @@ namespace API
 
 						try
 						{
-							ResponceData.CommonInfo commonInfoData = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
-							raidBattlesModel.CommonInfo = commonInfoData;
+							raidBattlesModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo>(www.text);
 							JsonData jsonData = JsonMapper.ToObject(www.text);
 							raidBattlesModel.RequestSuccess = (int)jsonData["requested_success"];
 							raidBattlesModel.IsParseFailure = false;
