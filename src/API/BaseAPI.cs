@@ -303,7 +303,7 @@ namespace API
         {
             JsonData jsonObj = new JsonData();
             foreach(KeyValuePair<string, string> entry in dict) {
-                jsonObj[entry.Key] = (JsonData)entry.Value;
+                jsonObj[entry.Key] = entry.Value;
             }
             return jsonObj.ToJson();
         }
