@@ -357,28 +357,28 @@ namespace API {
 			bool isShowMessage = false;
 			StartCoroutine(PostMessage(URI, jsonData, www => {
 				Debug.Log("Request Success recover: " + www.text);
-				Model.TeamBattlesModel data = GameManager.DataModelManager.Instance.TeamBattlesModel;
-				data.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo> (www.text);
+				Model.TeamBattlesModel teamBattlesModel = GameManager.DataModelManager.Instance.TeamBattlesModel;
+				teamBattlesModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo> (www.text);
 				// Parse.
 				JsonData jsondata = JsonMapper.ToObject (www.text);
 				// Recover reports battle end, but feeds and members are updated whatever its
 				// value.
-				data.TeamBattleEnd = (int)jsondata["team_battle_end"];
-				data.RequestedSuccess = (int)jsondata["recovered_success"];
-				data.UpdateAtkOutsidersInfo (jsondata ["battle_data"]["os_atks"]);
-				data.UpdateDefOutsidersInfo (jsondata ["battle_data"]["os_defs"]);
-				data.UpdateAttackerInfo (jsondata ["battle_data"]["atks"]);
-				data.UpdateDefenderInfo (jsondata ["battle_data"]["defs"]);
+				teamBattlesModel.TeamBattleEnd = (int)jsondata["team_battle_end"];
+				teamBattlesModel.RequestedSuccess = (int)jsondata["recovered_success"];
+				teamBattlesModel.UpdateAtkOutsidersInfo (jsondata ["battle_data"]["os_atks"]);
+				teamBattlesModel.UpdateDefOutsidersInfo (jsondata ["battle_data"]["os_defs"]);
+				teamBattlesModel.UpdateAttackerInfo (jsondata ["battle_data"]["atks"]);
+				teamBattlesModel.UpdateDefenderInfo (jsondata ["battle_data"]["defs"]);
 
 				// parse
 				JsonData feedsData = jsondata ["battle_data"] ["feeds"];
-				if (data.IsAttacker == 1) { // for attacker
-					data.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["atk"].ToJson());
+				if (teamBattlesModel.IsAttacker == 1) { // for attacker
+					teamBattlesModel.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["atk"].ToJson());
 				} else { // for defender
-					data.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["def"].ToJson());
+					teamBattlesModel.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["def"].ToJson());
 				}
 
-				successAct(data);
+				successAct(teamBattlesModel);
 			} , www => {
 				failureAct();
 			}, retryTime, isShowMessage));
@@ -396,26 +396,26 @@ namespace API {
 			bool isShowMessage = false;
 			StartCoroutine(PostMessage(URI, jsonData, www => {
 				Debug.Log("Request Success throw: " + www.text);
-				Model.TeamBattlesModel data = GameManager.DataModelManager.Instance.TeamBattlesModel;
-				data.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo> (www.text);
+				Model.TeamBattlesModel teamBattlesModel = GameManager.DataModelManager.Instance.TeamBattlesModel;
+				teamBattlesModel.CommonInfo = JsonMapper.ToObject<ResponceData.CommonInfo> (www.text);
 				// Parse.
 				JsonData jsondata = JsonMapper.ToObject (www.text);
 				// Throw does not read team_battle_end, so TeamBattleEnd keeps its last value.
-				data.RequestedSuccess = (int)jsondata["threw_success"];
-				data.UpdateAtkOutsidersInfo (jsondata ["battle_data"]["os_atks"]);
-				data.UpdateDefOutsidersInfo (jsondata ["battle_data"]["os_defs"]);
-				data.UpdateAttackerInfo (jsondata ["battle_data"]["atks"]);
-				data.UpdateDefenderInfo (jsondata ["battle_data"]["defs"]);
+				teamBattlesModel.RequestedSuccess = (int)jsondata["threw_success"];
+				teamBattlesModel.UpdateAtkOutsidersInfo (jsondata ["battle_data"]["os_atks"]);
+				teamBattlesModel.UpdateDefOutsidersInfo (jsondata ["battle_data"]["os_defs"]);
+				teamBattlesModel.UpdateAttackerInfo (jsondata ["battle_data"]["atks"]);
+				teamBattlesModel.UpdateDefenderInfo (jsondata ["battle_data"]["defs"]);
 
 				// parse
 				JsonData feedsData = jsondata ["battle_data"] ["feeds"];
-				if (data.IsAttacker == 1) { // for attacker
-					data.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["atk"].ToJson());
+				if (teamBattlesModel.IsAttacker == 1) { // for attacker
+					teamBattlesModel.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["atk"].ToJson());
 				} else { // for defender
-					data.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["def"].ToJson());
+					teamBattlesModel.FeedList = JsonMapper.ToObject<List<ResponceData.Feed>> (feedsData ["def"].ToJson());
 				}
 
-				successAct(data);
+				successAct(teamBattlesModel);
 			} , www => {
 				failureAct();
 			}, retryTime, isShowMessage));
