@@ -349,15 +349,14 @@ namespace Billing
                     DialogManager.Instance.ShowSpinnerDialog("読み込んでます...", false);
                     Model.MngChargePointModel model = GameManager.DataModelManager.Instance.MngChargePointModel;
                     GoogleIAB.queryInventory(model.SelectAllProductIds());
-                    // The cast is redundant. Step is already int.
-                    this.Step = (int)this.Step + 1;
+                    this.Step = this.Step + 1;
                     break;
-                case (int)2:
+                case 2:
                     // 未受信の購入情報(キャンセルも含む)がなければ終了
                     _isProcessed = false;
                     DialogManager.Instance.DissmissSpinnerDialog();
                     GameObject.FindWithTag(Define.Unity.Tag.SceneController).GetComponent<SceneController.WebSceneController>().ShowPurchaseDialog();
-                    this.Step = (int)this.Step + 1;
+                    this.Step = this.Step + 1;
                     break;
                 default:
                     // nop
@@ -381,7 +380,7 @@ namespace Billing
                     // Queries only the chosen product. This refreshes its SKU info before the
                     // server is asked for a uuid.
                     GoogleIAB.queryInventory(new string[] { CurrentProductId });
-                    this.Step = (int)this.Step + 1;
+                    this.Step = this.Step + 1;
                     break;
                 // Idle wait step. The inventory callback increments Step to APIPushCall + 2, that
                 // is 12.
@@ -498,7 +497,7 @@ namespace Billing
         {
             switch (this.Step)
             {
-                case (int)0:
+                case 0:
                     // Uses the shared model, so its Uuid must come from SendStart or a saved
                     // resend.
                     Model.BuyIntentModel model = GameManager.DataModelManager.Instance.BuyIntentModel;
