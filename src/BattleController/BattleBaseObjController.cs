@@ -105,17 +105,17 @@ namespace BattleController
 
         public void DamageAction(ResponceData.UserInfo info, float time)
         {
-            int num = 20;
+            int amount = 20;
             iTween.ShakePosition(this.AvatarObjct, iTween.Hash(new object[]
             {
                 "x",
-                num,
+                amount,
                 "y",
-                num,
+                amount,
                 "time",
                 time
             }));
-            float time2 = time * 0.2f;
+            float colorChangeTime = time * 0.2f;
             if (time < 0.5f)
             {
                 this.OnColorUpdate(Color.red);
@@ -126,7 +126,7 @@ namespace BattleController
                     "to",
                     Color.white,
                     "time",
-                    time2,
+                    colorChangeTime,
                     "delay",
                     time,
                     "onupdatetarget",
@@ -143,7 +143,7 @@ namespace BattleController
                 "to",
                 Color.red,
                 "time",
-                time2,
+                colorChangeTime,
                 "onupdatetarget",
                 base.gameObject,
                 "onupdate",
@@ -156,7 +156,7 @@ namespace BattleController
                 "to",
                 Color.white,
                 "time",
-                time2,
+                colorChangeTime,
                 "delay",
                 time,
                 "onupdatetarget",
@@ -168,20 +168,20 @@ namespace BattleController
 
         public void StartHPGaugeReducationAnimation(ResponceData.UserInfo info, float time)
         {
-            string tmpText = info.Damage.ToString();
+            string damageStr = info.Damage.ToString();
             if (info.Damage <= 0)
             {
-                tmpText = "MISS";
+                damageStr = "MISS";
             }
             BattleGaugeObjController.AnimationType type = BattleGaugeObjController.AnimationType.Reducation;
-            this.HPGaugeCtrl.StartAnimation(info.hp, info.max_hp, tmpText, type);
-            int num = 20;
+            this.HPGaugeCtrl.StartAnimation(info.hp, info.max_hp, damageStr, type);
+            int amount = 20;
             iTween.ShakePosition(base.gameObject, iTween.Hash(new object[]
             {
                 "x",
-                num,
+                amount,
                 "y",
-                num,
+                amount,
                 "time",
                 time
             }));
