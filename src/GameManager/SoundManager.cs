@@ -136,7 +136,7 @@ namespace GameManager
         private bool IsLodingActive;
 
         /// <summary>
-        /// Assigned here but never read in the code shown; fades use the rate passed to each call
+        /// Assigned here but never read; fades use the rate passed to each call
         /// instead.
         /// </summary>
         private float BgmFadeSpeedRate = BGM_FADE_OUT_SEC_HIGH;
