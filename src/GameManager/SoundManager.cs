@@ -380,9 +380,9 @@ namespace GameManager
             {
                 // With null the method answers whether any SE is pending or any SE source is
                 // playing.
-                bool check = seName == null;
+                bool checkAll = seName == null;
 
-                if (check)
+                if (checkAll)
                     {
                         foreach (var isDelaying in this.SeDelayingDic.Values)
                             {
@@ -402,7 +402,7 @@ namespace GameManager
                     {
                         if (seSource.isPlaying)
                             {
-                                if (check || seSource.clip != null && seSource.clip.name == seName)
+                                if (checkAll || seSource.clip != null && seSource.clip.name == seName)
                                     {
                                         return true;
                                     }
