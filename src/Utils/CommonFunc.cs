@@ -77,8 +77,7 @@ namespace Utils
         {
             // Both values are joined with no separator before hashing, so changing either input or
             // the join changes the id of every existing device.
-            string value = API.BaseAPI.ConvSHA1(SystemInfo.deviceUniqueIdentifier + SystemInfo.graphicsDeviceVendorID);
-            return value;
+            return API.BaseAPI.ConvSHA1(SystemInfo.deviceUniqueIdentifier + SystemInfo.graphicsDeviceVendorID);
         }
 
         /// <summary>
