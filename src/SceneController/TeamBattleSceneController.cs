@@ -427,8 +427,6 @@ namespace SceneController
             _scenePhase = ScenePhase.Stun;             // シーンフェーズ「スタン」
             UICtrl.RequestDisableAllButtons();
 
-            Model.TeamBattlesModel teamBattlesModel = GameManager.DataModelManager.Instance.TeamBattlesModel;
-
             // 3.5 s wait, then 1 s stun animation, then 0.5 s fade, so about 5 s before the scene
             // load.
             yield return new WaitForSeconds(3.5f);          // カウントダウン演出に合わせたタイム
